@@ -1,0 +1,21 @@
+using RalveZo.Morphis.UI.ViewModels;
+
+namespace RalveZo.Morphis.UI.AppSettings
+{
+    /// <summary>
+    /// The settings are static fields, so every instance reflects the same values and changes raise
+    /// no property notifications.
+    /// </summary>
+    public class DisplaySettingsViewModel : BaseViewModel
+    {
+        public static bool _renderSolids = true;
+        public static bool _renderLines = true;
+        public static bool _renderRegionPathLines = false;
+        public static bool _linkLayouts = false;
+
+        public bool RenderSolids => _renderSolids;
+        public bool RenderLines => _renderLines;
+        public bool RenderRegionPathLines => _renderRegionPathLines;
+        public bool LinkLayouts => _linkLayouts;
+    }
+}
