@@ -130,7 +130,7 @@ UIDocument uidoc, XYZ ptOnFace, View3D v)
         /// Midpoint of the face's UV bounding box, e.g. min (0,0) and max (4,2) give (2,1); this
         /// point need not lie on a trimmed face.
         /// </summary>
-        public static UV GetFaceCenter(Face f)
+        public static UV GetFaceCenter(this Face f)
         {
             var max = f.GetBoundingBox().Max;
             var min = f.GetBoundingBox().Min;

@@ -1,0 +1,162 @@
+// Stand-in for the Revit UI (Autodesk.Revit.UI): application and document, selection with picks the host answers, task dialogs, external events run on the host's main thread.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI.Selection;
+
+namespace Autodesk.Revit.UI
+{
+    public partial class UIApplication
+    {
+        public UIApplication(Application application) { Application = application; }
+        public Application Application { get; }
+        public UIDocument ActiveUIDocument { get; private set; }
+
+        // Host part (not Revit API): opens a document in the UI and makes it the active one.
+        public UIDocument Activate(Document document) => ActiveUIDocument = new UIDocument(document);
+    }
+
+    public partial class UIDocument
+    {
+        public UIDocument(Document document) { Document = document; Selection = new Selection.Selection(document); }
+        public Document Document { get; }
+        public Selection.Selection Selection { get; }
+        static readonly ConditionalWeakTable<Document, List<UIView>> openViews = new ConditionalWeakTable<Document, List<UIView>>();
+        public View ActiveView
+        {
+            get => Document.ActiveView;
+            set
+            {
+                Document.activeViewId = value?.Id ?? throw new Exceptions.ArgumentNullException("ActiveView");
+                var views = openViews.GetOrCreateValue(Document);
+                if (views.All(v => v.ViewId != value.Id)) views.Add(new UIView(value));
+            }
+        }
+        public IList<UIView> GetOpenUIViews() => openViews.GetOrCreateValue(Document).Where(v => Document.GetElement(v.ViewId) is View).ToList();
+        public View ActiveGraphicalView => ActiveView is View v && !(v is ViewSheet) ? v : null;
+    }
+
+    /// <summary>An open view's window, zoomed to the view's crop box.</summary>
+    public partial class UIView
+    {
+        readonly View view;
+        internal UIView(View view) { this.view = view; ViewId = view.Id; }
+        public ElementId ViewId { get; }
+
+        // Host part (not Revit API): where the view's window lies on the screen.
+        public Rectangle HostWindow { get; set; } = new Rectangle(0, 0, 1600, 900);
+
+        public Rectangle GetWindowRectangle() => HostWindow;
+        public IList<XYZ> GetZoomCorners()
+        {
+            var box = view.CropBox;
+            return new List<XYZ> { box.Transform.OfPoint(box.Min), box.Transform.OfPoint(box.Max) };
+        }
+    }
+
+    public enum TaskDialogResult { None, Ok, Cancel, Yes, No, Close }
+
+    [Flags]
+    public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Close = 32 }
+
+    public partial class TaskDialog
+    {
+        // Host part (not Revit API): the dialogs shown (title, instruction, content) and the button the user presses next (None: the first button shown).
+        public static readonly List<(string Title, string MainInstruction, string MainContent)> Shown = new List<(string, string, string)>();
+        public static TaskDialogResult HostAnswer { get; set; } = TaskDialogResult.None;
+
+        public TaskDialog(string title) { Title = title; }
+        public string Title { get; set; }
+        public string MainInstruction { get; set; }
+        public string MainContent { get; set; }
+        public TaskDialogCommonButtons CommonButtons { get; set; } = TaskDialogCommonButtons.Close;
+
+        public TaskDialogResult Show()
+        {
+            lock (Shown) Shown.Add((Title, MainInstruction, MainContent));
+            if (HostAnswer != TaskDialogResult.None && CommonButtons.HasFlag((TaskDialogCommonButtons)Enum.Parse(typeof(TaskDialogCommonButtons), HostAnswer.ToString()))) return HostAnswer;
+            var first = Enum.GetValues(typeof(TaskDialogCommonButtons)).Cast<TaskDialogCommonButtons>().FirstOrDefault(b => b != 0 && CommonButtons.HasFlag(b));
+            return first == 0 ? TaskDialogResult.Close : (TaskDialogResult)Enum.Parse(typeof(TaskDialogResult), first.ToString());
+        }
+        public static TaskDialogResult Show(string title, string mainInstruction) => new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
+    }
+
+    public partial interface IExternalEventHandler
+    {
+        void Execute(UIApplication app);
+        string GetName();
+    }
+
+    public enum ExternalEventRequest { Accepted, Pending }
+
+    /// <summary>A raised event waits in the host's queue until the host's main thread runs its handler.</summary>
+    public partial class ExternalEvent
+    {
+        static readonly BlockingCollection<ExternalEvent> raised = new BlockingCollection<ExternalEvent>();
+        readonly IExternalEventHandler handler;
+        int pending;
+        ExternalEvent(IExternalEventHandler handler) { this.handler = handler; }
+
+        public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler ?? throw new Exceptions.ArgumentNullException("handler"));
+        public ExternalEventRequest Raise()
+        {
+            if (Interlocked.Exchange(ref pending, 1) == 1) return ExternalEventRequest.Pending;
+            raised.Add(this);
+            return ExternalEventRequest.Accepted;
+        }
+
+        // Host part (not Revit API): the host's main thread runs raised events' handlers, one at a time, until the token is cancelled.
+        public static void RunMainLoop(UIApplication application, CancellationToken token)
+        {
+            try
+            {
+                foreach (var e in raised.GetConsumingEnumerable(token))
+                {
+                    Interlocked.Exchange(ref e.pending, 0);
+                    e.handler.Execute(application);
+                }
+            }
+            catch (OperationCanceledException) { }
+        }
+    }
+}
+
+namespace Autodesk.Revit.UI.Selection
+{
+    public enum ObjectType { Nothing, Element, PointOnElement, Edge, Face, LinkedElement }
+
+    public partial interface ISelectionFilter
+    {
+        bool AllowElement(Element elem);
+        bool AllowReference(Reference reference, XYZ position);
+    }
+
+    public partial class Selection
+    {
+        readonly Document document;
+        internal Selection(Document document) { this.document = document; }
+
+        // Host part (not Revit API): the references the user will pick next, in order; none left means the user presses Escape.
+        public Queue<Reference> HostPicks { get; } = new Queue<Reference>();
+
+
+        public Reference PickObject(ObjectType objectType, string statusPrompt) => PickObject(objectType, null, statusPrompt);
+        public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
+        {
+            while (HostPicks.Count > 0)
+            {
+                var r = HostPicks.Dequeue();
+                var e = document.GetElement(r.ElementId);
+                var allowed = selectionFilter == null ||
+                    (objectType == ObjectType.Element ? selectionFilter.AllowElement(e) : selectionFilter.AllowElement(e) && selectionFilter.AllowReference(r, r.GlobalPoint));
+                if (allowed) return r;
+            }
+            throw new Exceptions.OperationCanceledException("The user aborted the pick operation.");
+        }
+    }
+}
