@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -98,6 +99,23 @@ namespace RalveZo.Revit.CommandQueue
             }
 
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        /// <summary>
+        /// Runs a routine such as RevitUnitTestExecutor.RunTestsFor step by step: its first step runs
+        /// on the main thread, each later one where the ThreadRouter yielded before it says.
+        /// </summary>
+        public static void Enqueue(IEnumerable<ThreadRouter> routine)
+        {
+            EnqueueStep(routine.GetEnumerator(), ThreadRouter.Main);
+        }
+
+        private static void EnqueueStep(IEnumerator<ThreadRouter> steps, ThreadRouter router)
+        {
+            Enqueue(() =>
+            {
+                if (steps.MoveNext()) EnqueueStep(steps, steps.Current);
+            }, router);
         }
 
         private static void Enqueue(Guid id, Action action, ThreadRouter router)
