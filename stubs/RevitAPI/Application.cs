@@ -28,6 +28,7 @@ namespace Autodesk.Revit.ApplicationServices
             doc.Seed(new WallType(doc) { name = "Curtain Wall", Kind = WallKind.Curtain, Width = 0 });
             doc.Seed(new FloorType(doc) { name = "Generic 12\"", Thickness = 1 });
             doc.Seed(new RoofType(doc) { name = "Generic - 12\"", Thickness = 1 });
+            doc.Seed(new MullionType(doc, 1.25 / 12, 1.25 / 12) { name = "2.5\" x 5\" rectangular" });
             foreach (var (family, name) in new[] { (ViewFamily.FloorPlan, "Floor Plan"), (ViewFamily.CeilingPlan, "Ceiling Plan"), (ViewFamily.ThreeDimensional, "3D View"),
                          (ViewFamily.Section, "Building Section"), (ViewFamily.Elevation, "Building Elevation"), (ViewFamily.Detail, "Detail View") })
                 doc.Seed(new ViewFamilyType(doc) { name = name, ViewFamily = family });
@@ -65,6 +66,19 @@ namespace Autodesk.Revit.Creation
             var tag = document.Add(new RoomTag(document) { parentId = room.Id, OwnerViewId = viewId });
             tag.Location = new LocationPoint(tag, new XYZ(point.U, point.V, room.Level?.Elevation ?? 0));
             return tag;
+        }
+
+        public Area NewArea(ViewPlan areaView, UV point) => Place(new Area(document) { LevelId = areaView.LevelId }, point, areaView.GenLevel);
+        public DB.Mechanical.Space NewSpace(Level level, UV point) => Place(new DB.Mechanical.Space(document) { LevelId = level.Id }, point, level);
+        public AreaTag NewAreaTag(ViewPlan areaView, Area area, UV point) => Place(new AreaTag(document) { parentId = area.Id, OwnerViewId = areaView.Id }, point, area.Level);
+        public DB.Mechanical.SpaceTag NewSpaceTag(DB.Mechanical.Space space, UV point, View view) =>
+            Place(new DB.Mechanical.SpaceTag(document) { parentId = space.Id, OwnerViewId = view.Id }, point, space.Level);
+
+        T Place<T>(T element, UV point, Level level) where T : Element
+        {
+            document.Add(element);
+            element.Location = new LocationPoint(element, new XYZ(point.U, point.V, level?.Elevation ?? 0));
+            return element;
         }
 
         public FootPrintRoof NewFootPrintRoof(CurveArray footPrint, Level level, RoofType roofType, out ModelCurveArray footPrintToModelCurvesMapping)

@@ -8,14 +8,15 @@ namespace Autodesk.Revit.DB
         OST_Walls = -2000100, OST_Floors, OST_Roofs, OST_Levels, OST_Grids, OST_Views, OST_Sheets, OST_Viewports,
         OST_Rooms, OST_Areas, OST_MEPSpaces, OST_RoomTags, OST_AreaTags, OST_MEPSpaceTags,
         OST_VolumeOfInterest, OST_Elev, OST_SketchLines, OST_Lines, OST_CurtainGrids, OST_CurtainWallMullions,
-        OST_CurtainWallPanels, OST_Viewers
+        OST_CurtainWallPanels, OST_Viewers, OST_WallTags,
+        OST_Furniture, OST_Casework, OST_SpecialityEquipment, OST_GenericModel, OST_IOSModelGroups
     }
 
     public enum BuiltInParameter
     {
         INVALID = -1,
         CURVE_ELEM_LENGTH = -1000100, WALL_HEIGHT_TYPE, WALL_TOP_OFFSET, WALL_USER_HEIGHT_PARAM, WALL_BASE_OFFSET,
-        LEVEL_UP_TO_LEVEL, VIEWER_VOLUME_OF_INTEREST_CROP, ROOM_NAME, ROOM_NUMBER, ROOM_HEIGHT, ROOM_AREA
+        LEVEL_UP_TO_LEVEL, VIEWER_VOLUME_OF_INTEREST_CROP, ROOM_NAME, ROOM_NUMBER, ROOM_HEIGHT, ROOM_AREA, RECT_MULLION_WIDTH1, RECT_MULLION_WIDTH2, WALL_ATTR_ROOM_BOUNDING
     }
 
     public enum BuiltInParameterGroup { INVALID = -1, PG_DATA = -5000100 }

@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using System;
-using System.Net.Http;
 
 namespace RalveZo.Morphis.Utilities
 {

@@ -205,7 +205,7 @@ namespace RalveZo.Revit.Geometry
             var flattened = XYZUtil.RotateUnitVector2D(dir, rotateAngle);
             var offsetVector = new XYZ(flattened.X, flattened.Y, 0);
 
-            return curveToOffset.CreateOffset(dist, offsetVector);
+            return curveToOffset.CreateOffset(dist, offsetVector.CrossProduct(dir));
         }
 
         public static Autodesk.Revit.DB.Curve OffsetLineByDistance(this Autodesk.Revit.DB.Line lineToOffset, double dist, bool sideToggle)

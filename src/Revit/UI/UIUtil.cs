@@ -34,7 +34,7 @@ namespace RalveZo.Revit.UI
         /// The screen cursor mapped onto the active view: its place in the view's window gives
         /// the same place between the view's zoom corners, with Z set to the elevation.
         /// </summary>
-        public static XYZ CursorLocationAsXYZ(UIDocument uidoc, double elevation = 0)
+        public static XYZ CursorLocationAsXYZ(this UIDocument uidoc, double elevation = 0)
         {
             var view = uidoc.ActiveView;
             var uiView = uidoc.GetOpenUIViews().First(v => v.ViewId == view.Id);

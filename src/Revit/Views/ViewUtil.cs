@@ -16,8 +16,10 @@ namespace RalveZo.Revit.Views
             var longest = loop.OfType<Line>().OrderByDescending(l => l.Length).FirstOrDefault();
             if (longest == null) return 0;
 
+            // Kept in (-pi, pi], so an edge along -X gives pi rather than -pi.
             var direction = longest.Direction;
-            return Math.Atan2(direction.Y, direction.X);
+            var angle = Math.Atan2(direction.Y, direction.X);
+            return angle <= -Math.PI + 1e-9 ? angle + 2 * Math.PI : angle;
         }
 
         /// <summary>

@@ -323,6 +323,7 @@ namespace Autodesk.Revit.DB
             var accessor = new FailuresAccessor(document);
             if (preprocessor != null && preprocessor.PreprocessFailures(accessor) == FailureProcessingResult.ProceedWithRollBack) return RollBack();
             document.transaction = null;
+            document.Application.OnDocumentChanged(document);
             return status = TransactionStatus.Committed;
         }
         public TransactionStatus RollBack()

@@ -108,6 +108,7 @@ namespace Autodesk.Revit.DB
             AddParameter(BuiltInParameter.WALL_BASE_OFFSET, "Base Offset", StorageType.Double, baseOffset);
             AddParameter(BuiltInParameter.WALL_HEIGHT_TYPE, "Top Constraint", StorageType.ElementId, ElementId.InvalidElementId);
             AddParameter(BuiltInParameter.WALL_TOP_OFFSET, "Top Offset", StorageType.Double, 0.0);
+            AddParameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING, "Room Bounding", StorageType.Integer, 1);
             var h = AddParameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM, "Unconnected Height", StorageType.Double, height);
             h.compute = p => ((Wall)p.Element).TopLevel != null ? ((Wall)p.Element).TopZ - ((Wall)p.Element).BaseZ : p.value;
             h.readOnlyWhen = p => ((Wall)p.Element).TopLevel != null;
@@ -134,7 +135,7 @@ namespace Autodesk.Revit.DB
         public WallType WallType => Document.GetElement(typeId) as WallType;
         public double Width => WallType.Width;
         public bool Flipped => flipped;
-        public ElementId StackedWallOwnerId => ElementId.InvalidElementId;
+        public ElementId StackedWallOwnerId => parentId;
         public CurtainGrid CurtainGrid => WallType.Kind == WallKind.Curtain ? new CurtainGrid(this) : null;
         public ElementId SketchId => sketchId;
 
@@ -365,52 +366,10 @@ namespace Autodesk.Revit.DB
 
     public partial class FamilySymbol : ElementType { internal FamilySymbol(Document document, BuiltInCategory category) : base(document, category) { } }
 
-    public partial class MullionType : FamilySymbol { internal MullionType(Document document) : base(document, BuiltInCategory.OST_CurtainWallMullions) { } }
-
     public partial class FamilyInstance : Instance
     {
         internal FamilyInstance(Document document, BuiltInCategory category) : base(document, category) { }
         public bool Invisible { get; internal set; }
-    }
-
-    public partial class Mullion : FamilyInstance { internal Mullion(Document document) : base(document, BuiltInCategory.OST_CurtainWallMullions) { } }
-
-    public partial class Panel : FamilyInstance
-    {
-        internal ElementId hostPanelId = ElementId.InvalidElementId;
-        internal Panel(Document document) : base(document, BuiltInCategory.OST_CurtainWallPanels) { }
-        public ElementId FindHostPanel() => hostPanelId;
-    }
-
-    /// <summary>A curtain wall's grid: its lines, mullions and panels are the elements it owns.</summary>
-    public partial class CurtainGrid
-    {
-        readonly Wall wall;
-        internal CurtainGrid(Wall wall) { this.wall = wall; }
-        IEnumerable<Element> Owned => wall.Document.All.Where(e => e.parentId == wall.Id);
-        public ICollection<ElementId> GetUGridLineIds() => Owned.OfType<CurtainGridLine>().Where(l => l.IsUGridLine).Select(l => l.Id).ToList();
-        public ICollection<ElementId> GetVGridLineIds() => Owned.OfType<CurtainGridLine>().Where(l => !l.IsUGridLine).Select(l => l.Id).ToList();
-        public ICollection<ElementId> GetMullionIds() => Owned.OfType<Mullion>().Select(m => m.Id).ToList();
-        public ICollection<ElementId> GetPanelIds() => Owned.OfType<Panel>().Select(p => p.Id).ToList();
-
-        /// <summary>A U line runs along the wall at the position's height; a V line stands at the position's place along the wall.</summary>
-        public CurtainGridLine AddGridLine(bool isUGridLine, XYZ position, bool oneSegmentOnly)
-        {
-            var c = wall.Curve;
-            Curve line = isUGridLine
-                ? c.CreateTransformed(Transform.CreateTranslation(new XYZ(0, 0, position.Z - c.GetEndPoint(0).Z)))
-                : Line.CreateBound(new XYZ(c.Project(position).XYZPoint.X, c.Project(position).XYZPoint.Y, wall.BaseZ), new XYZ(c.Project(position).XYZPoint.X, c.Project(position).XYZPoint.Y, wall.TopZ));
-            var gridLine = wall.Document.Add(new CurtainGridLine(wall.Document) { parentId = wall.Id, IsUGridLine = isUGridLine });
-            gridLine.Location = new LocationCurve(gridLine, line);
-            return gridLine;
-        }
-    }
-
-    public partial class CurtainGridLine : Element
-    {
-        internal CurtainGridLine(Document document) : base(document, BuiltInCategory.OST_CurtainGrids) { }
-        public bool IsUGridLine { get; internal set; }
-        public CurveArray AllSegmentCurves { get { var a = new CurveArray(); a.Append(((LocationCurve)Location).Curve.Clone()); return a; } }
     }
 
     /// <summary>Room, area or space: its boundary loops are part of the model; area and shell derive from them.</summary>

@@ -573,14 +573,8 @@ namespace Autodesk.Revit.DB
 
     public static partial class BooleanOperationsUtils
     {
-        /// <summary>Union of solids that touch or lie apart: their faces together (shared faces cancel in volume and centroid).</summary>
-        public static Solid ExecuteBooleanOperation(Solid solid0, Solid solid1, BooleanOperationsType booleanType)
-        {
-            var a = solid0.GetBoundingBox(); var b = solid1.GetBoundingBox();
-            if (Enumerable.Range(0, 3).All(i => Math.Min(a.Max[i], b.Max[i]) - Math.Max(a.Min[i], b.Min[i]) > 1e-9))
-                throw new NotImplementedException("TODO issue 4: union of overlapping solids.");
-            return new Solid(solid0.faces.Concat(solid1.faces));
-        }
+        /// <summary>Union of the two solids (the only operation the project asks for).</summary>
+        public static Solid ExecuteBooleanOperation(Solid solid0, Solid solid1, BooleanOperationsType booleanType) => SolidUnion.Union(solid0, solid1);
     }
 
     internal static partial class GeometryMath

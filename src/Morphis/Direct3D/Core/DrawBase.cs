@@ -1,6 +1,8 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
+using RalveZo.Morphis.Models.Abstract;
+using RalveZo.Morphis.Models.Common;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -28,6 +30,20 @@ namespace RalveZo.Morphis.Direct3D.Core
         [DllImport("user32.dll")]
         private static extern IntPtr GetActiveWindow();
         private IntPtr RevitWindow;
+
+        /// <summary>
+        /// Registers the drawing server with Revit, so it draws until StopJig unregisters it. The
+        /// hook is created without installing anything, so that ResumeJig can start a live one.
+        /// </summary>
+        protected DrawBase(UIApplication hostApplication, DrawingServer drawingServer, IntPtr revitWindow)
+        {
+            HostApplication = hostApplication;
+            DrawingServer = drawingServer;
+            RevitWindow = revitWindow;
+            UserActivityHook = new UserActivityHook(false, false);
+            new DrawingServerHost().RegisterServer(drawingServer);
+        }
+
         /// <summary>
         /// Maps the screen cursor onto the active view's zoom rectangle by linear interpolation, in
         /// X and Y only. The result keeps the Z of the first zoom corner.
@@ -51,6 +67,35 @@ namespace RalveZo.Morphis.Direct3D.Core
             XYZ q = zoomCorners[1] - p;
             XYZ point = p + xfraction * q.X * XYZ.BasisX + yfraction * q.Y * XYZ.BasisY;
             return point;
+        }
+
+        /// <summary>
+        /// Highlights the object whose line is nearest the cursor, within a quarter inch on paper at
+        /// the view's scale, and sets other highlighted objects back to none; selected ones stay.
+        /// </summary>
+        protected void ProcessIntersectWithCursor(Autodesk.Revit.DB.View view, List<LineBasedDataModel> drawableObjects)
+        {
+            XYZ mousePoint = GetMousePoint();
+            double tolerance = view.Scale / 48.0;
+            LineBasedDataModel nearest = null;
+            foreach (var drawableObject in drawableObjects)
+            {
+                var cursor = new Elements.Geometry.Vector3(mousePoint.X, mousePoint.Y, drawableObject.Line.Start.Z);
+                double distance = cursor.DistanceTo(cursor.ClosestPointOn(drawableObject.Line));
+                if (distance <= tolerance)
+                {
+                    tolerance = distance;
+                    nearest = drawableObject;
+                }
+            }
+
+            foreach (var drawableObject in drawableObjects)
+            {
+                if (drawableObject == nearest && drawableObject.UiState != DataModelUiState.selected)
+                    drawableObject.UiState = DataModelUiState.highlighted;
+                else if (drawableObject != nearest && drawableObject.UiState == DataModelUiState.highlighted)
+                    drawableObject.UiState = DataModelUiState.none;
+            }
         }
 
         /// <summary>

@@ -2,11 +2,10 @@ using Autodesk.Revit.DB;
 using Elements.Geometry;
 using Elements.Geometry.Solids;
 using RalveZo.Morphis.Direct3D.Core;
-using RalveZo.Morphis.Direct3D.Draw;
 using RalveZo.Morphis.Models.Abstract;
 using RalveZo.Morphis.Models.Arch;
 using RalveZo.Morphis.Models.Common;
-using RalveZo.Morphis.Revit.RevitState;
+using RalveZo.Morphis.Revit;
 using RalveZo.Morphis.State;
 using RalveZo.Morphis.UI.AppSettings;
 using RalveZo.Morphis.UI.LayoutGen;
@@ -18,6 +17,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
+using Transform = Elements.Geometry.Transform;
 
 namespace RalveZo.Morphis.Direct3D.Layout
 {

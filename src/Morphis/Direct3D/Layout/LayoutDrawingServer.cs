@@ -8,8 +8,6 @@ using Autodesk.Revit.UI.Selection;
 using Elements.Geometry;
 using RalveZo.Morphis.Direct3D.Core;
 using RalveZo.Morphis.Models.Arch;
-using RalveZo.Morphis.Models.Core;
-using RalveZo.Morphis.Models.Generation;
 using Element = Autodesk.Revit.DB.Element;
 using RalveZo.Morphis.State;
 using RalveZo.Morphis.Utilities;

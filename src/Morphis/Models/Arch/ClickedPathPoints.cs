@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
+using RalveZo.Morphis.Models.Common;
 using RalveZo.Morphis.Revit;
 using Elements.Geometry;
 using ThirdParty.Revit;

@@ -1,14 +1,10 @@
 using Autodesk.Revit.DB;
 using Elements.Geometry;
-using RalveZo.Morphis.Direct3D.Core.DirectBitmap;
-using RalveZo.Morphis.Direct3D.Core.DirectObjects;
 using RalveZo.Morphis.Models.Common;
 using RalveZo.Morphis.Revit;
-using RalveZo.Morphis.UI.Bridge;
 using RalveZo.Morphis.UI.LayoutGen;
 using RalveZo.Morphis.UI.ViewModels;
 using RalveZo.Morphis.Utilities;
-using RalveZo.Morphis.Utilities.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

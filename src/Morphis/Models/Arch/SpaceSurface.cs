@@ -1,6 +1,4 @@
-using RalveZo.Morphis.Managers;
 using RalveZo.Morphis.Models.Abstract;
-using RalveZo.Morphis.Models.Arch.SpaceSurface.Paths;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

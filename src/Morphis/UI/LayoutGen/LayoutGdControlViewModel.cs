@@ -14,14 +14,12 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.Exceptions;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
-using RalveZo.Common.UI.Annotations;
 using RalveZo.Common.UI.Commands;
 using RalveZo.Revit;
 using RalveZo.Revit.CommandQueue;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Extensions;
 using RalveZo.Revit.Geometry;
-using RalveZo.Morphis.Converters;
 using RalveZo.Morphis.Direct3D.Core;
 using RalveZo.Morphis.Direct3D.Layout;
 using RalveZo.Morphis.Models.Arch;
@@ -1633,7 +1631,7 @@ namespace RalveZo.Morphis.UI.LayoutGen
         {
             try
             {
-                LayoutGdWindowView.OpenDialogHost(this, Helpers.HostDataTemplate.GlobalSetting);
+                LayoutGdWindowView.OpenDialogHost(this, Helpers.HostDataTemplate.Settings);
             }
             catch (MorphisException mx)
             {

@@ -6,11 +6,9 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 
 using RalveZo.Common.UI.Commands;
-using RalveZo.Common.UI.Converters;
 using RalveZo.Morphis.Models.Arch;
-using RalveZo.Morphis.Models.Geometry;
 using RalveZo.Morphis.UI.ViewModels;
-using RalveZo.Morphis.Revit.RevitState;
+using RalveZo.Morphis.Revit;
 
 namespace RalveZo.Morphis.UI.LayoutGen
 {

@@ -5,11 +5,9 @@ using System.Windows.Input;
 using System.Diagnostics;
 
 using RalveZo.Common.UI.Commands;
-using RalveZo.Common.UI.Converters;
 using RalveZo.Morphis.Models.Arch;
 using RalveZo.Morphis.UI.ViewModels;
-using RalveZo.Morphis.Models.Geometry;
-using RalveZo.Morphis.Revit.RevitState;
+using RalveZo.Morphis.Revit;
 
 namespace RalveZo.Morphis.UI.LayoutGen
 {

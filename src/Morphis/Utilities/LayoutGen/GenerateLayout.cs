@@ -4,6 +4,7 @@ using Elements.Geometry;
 using RalveZo.Morphis.Direct3D.Layout;
 using RalveZo.Morphis.Models.Abstract;
 using RalveZo.Morphis.Models.Arch;
+using RalveZo.Morphis.Models.Common;
 using RalveZo.Morphis.Revit;
 using RalveZo.Morphis.UI.LayoutGen;
 using RalveZo.Revit.UI;
