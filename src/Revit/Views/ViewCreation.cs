@@ -36,9 +36,8 @@ namespace RalveZo.Revit.Views
 
                 ViewPlan floorplan = ViewPlan.Create(doc, planViewTypeId, levelId);
 
-                // With no outline the new plan is returned uncropped and unrotated, and the
-                // started transaction is disposed without a commit.
-                if (roomOutline == null) return floorplan;
+                // With no outline the new plan is returned uncropped and unrotated.
+                if (roomOutline == null) { if (t.HasStarted()) t.Commit(); return floorplan; }
 
                 if (rotate)
                 {
