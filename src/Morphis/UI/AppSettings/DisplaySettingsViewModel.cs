@@ -13,9 +13,9 @@ namespace RalveZo.Morphis.UI.AppSettings
         public static bool _renderRegionPathLines = false;
         public static bool _linkLayouts = false;
 
-        public bool RenderSolids => _renderSolids;
-        public bool RenderLines => _renderLines;
-        public bool RenderRegionPathLines => _renderRegionPathLines;
-        public bool LinkLayouts => _linkLayouts;
+        public bool RenderSolids { get => _renderSolids; set => _renderSolids = value; }
+        public bool RenderLines { get => _renderLines; set => _renderLines = value; }
+        public bool RenderRegionPathLines { get => _renderRegionPathLines; set => _renderRegionPathLines = value; }
+        public bool LinkLayouts { get => _linkLayouts; set => _linkLayouts = value; }
     }
 }

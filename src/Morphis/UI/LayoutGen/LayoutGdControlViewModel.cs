@@ -1085,18 +1085,20 @@ namespace RalveZo.Morphis.UI.LayoutGen
                                 // create walls around the module if needed
                                 if (module.Type.BakeWalls)
                                 {
-                                    // Wall type comes from a fixed element id; if that element is
-                                    // not a WallType, wallType is null and the Id access throws,
-                                    // so the rest of the bake is abandoned.
-                                    var wallType = doc.GetElement(new ElementId(1835)) as WallType;
+                                    // Wall type is the one picked in the module type's properties,
+                                    // else a fixed element id; if that element is not a WallType,
+                                    // wallType is null and the Id access throws, so the rest of the
+                                    // bake is abandoned.
+                                    var wallTypeId = ModuleTypeViewModels.FirstOrDefault(m => m.GetModuleType() == module.Type)?.SelectedWallType?.ElementId ?? 1835;
+                                    var wallType = doc.GetElement(new ElementId(wallTypeId)) as WallType;
+                                    transaction.Start("Bake Walls");
                                     foreach (var l in module.BoundaryLoop.Segments())
                                     {
-                                        // These Wall.Create calls run outside any started
-                                        // transaction of this routine.
                                         var wall = Wall.Create(doc, l.ToRevitLine(), wallType.Id, levelId, 12.5,
                                             0, false, true);
                                         wall.get_Parameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING).Set(0);
                                     }
+                                    transaction.Commit();
                                 }
                                 // look for families
                                 var elem = doc.GetElement(module.Type.RevitFamilyType);
@@ -1481,14 +1483,13 @@ namespace RalveZo.Morphis.UI.LayoutGen
         }
 
         /// <summary>
-        /// Unsubscribes both handlers so the static timers stop calling into this instance. Only
-        /// updateDelayTimer is disposed here.
+        /// Unsubscribes both handlers so the static timers stop calling into this instance. The
+        /// timers are shared and stay usable, so a window opened later starts them again.
         /// </summary>
         public override void Dispose()
         {
             updateDelayTimer.Elapsed -= UpdateDelayTimer_Elapsed;
             lastUpdateDelayTimer.Elapsed -= FinalUpdateDelayTimer_Elapsed;
-            updateDelayTimer.Dispose();
         }
 
         #endregion
