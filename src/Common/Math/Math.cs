@@ -7,8 +7,8 @@ namespace RalveZo.Common.Math
     {
         public static double Angle2Rads(double degrees) => degrees * System.Math.PI / 180.0;
 
-        public static bool IsAlmostZero(this double value, double tolerance = 1e-9) => System.Math.Abs(value) < tolerance;
+        public static bool IsAlmostZero(this double value, double tolerance) => System.Math.Abs(value) < tolerance;
 
-        public static bool IsAlmostEqual(this double value, double other, double tolerance = 1e-9) => System.Math.Abs(value - other) < tolerance;
+        public static bool IsAlmostEqual(this double value, double other, double tolerance) => System.Math.Abs(value - other) < tolerance;
     }
 }

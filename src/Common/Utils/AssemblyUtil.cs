@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Reflection;
 
 namespace RalveZo.Common.Utils
@@ -11,10 +10,9 @@ namespace RalveZo.Common.Utils
         /// </summary>
         public static string DownloadTemporaryResourceFromDLL(Assembly assembly, string resourceName)
         {
-            var name = assembly.GetManifestResourceNames().FirstOrDefault(n => n == resourceName || n.EndsWith("." + resourceName))
-                       ?? throw new FileNotFoundException("Embedded resource not found: " + resourceName);
             var path = Path.Combine(Path.GetTempPath(), resourceName);
-            using (var stream = assembly.GetManifestResourceStream(name))
+            using (var stream = assembly.GetManifestResourceStream(resourceName)
+                                ?? throw new FileNotFoundException("Embedded resource not found: " + resourceName))
             using (var file = File.Create(path))
             {
                 stream.CopyTo(file);

@@ -1,22 +1,14 @@
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
 namespace RalveZo.Morphis.UI.ViewModels
 {
     /// <summary>
-    /// Change notice for bindings, plus a record of the model properties changed since creation.
+    /// Change notice for bindings.
     /// </summary>
     public abstract class BaseViewModel : INotifyPropertyChanged
     {
-        private readonly HashSet<string> registeredChanges = new HashSet<string>();
-
         public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
-        /// Names of the properties passed to RegisterChangeEvent.
-        /// </summary>
-        protected IReadOnlyCollection<string> RegisteredChanges => registeredChanges;
 
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
@@ -28,9 +20,12 @@ namespace RalveZo.Morphis.UI.ViewModels
             OnPropertyChanged(propertyName);
         }
 
+        /// <summary>
+        /// Raises the change event for a model property whose value really changed.
+        /// </summary>
         protected void RegisterChangeEvent(string propertyName)
         {
-            registeredChanges.Add(propertyName);
+            OnPropertyChanged(propertyName);
         }
     }
 }
