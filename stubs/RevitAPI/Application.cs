@@ -18,7 +18,7 @@ namespace Autodesk.Revit.ApplicationServices
         public DefinitionFile OpenSharedParameterFile() =>
             string.IsNullOrEmpty(SharedParametersFilename) || !File.Exists(SharedParametersFilename) ? null : DefinitionFile.Load(SharedParametersFilename);
 
-        /// <summary>A new project holding what a project template brings: the location, wall, floor, roof and view family types.</summary>
+        /// <summary>A new project holding what a project template brings: the location, wall, floor and view family types.</summary>
         public Document NewProjectDocument(UnitSystem unitSystem)
         {
             var doc = new Document(this, "Project" + (documents.Count + 1), false);
@@ -27,7 +27,6 @@ namespace Autodesk.Revit.ApplicationServices
             doc.Seed(new WallType(doc) { name = "Generic - 8\"", Kind = WallKind.Basic, Width = 8.0 / 12 });
             doc.Seed(new WallType(doc) { name = "Curtain Wall", Kind = WallKind.Curtain, Width = 0 });
             doc.Seed(new FloorType(doc) { name = "Generic 12\"", Thickness = 1 });
-            doc.Seed(new RoofType(doc) { name = "Generic - 12\"", Thickness = 1 });
             doc.Seed(new MullionType(doc, 1.25 / 12, 1.25 / 12) { name = "2.5\" x 5\" rectangular" });
             foreach (var (family, name) in new[] { (ViewFamily.FloorPlan, "Floor Plan"), (ViewFamily.CeilingPlan, "Ceiling Plan"), (ViewFamily.ThreeDimensional, "3D View"),
                          (ViewFamily.Section, "Building Section"), (ViewFamily.Elevation, "Building Elevation"), (ViewFamily.Detail, "Detail View") })
@@ -79,24 +78,6 @@ namespace Autodesk.Revit.Creation
             document.Add(element);
             element.Location = new LocationPoint(element, new XYZ(point.U, point.V, level?.Elevation ?? 0));
             return element;
-        }
-
-        public FootPrintRoof NewFootPrintRoof(CurveArray footPrint, Level level, RoofType roofType, out ModelCurveArray footPrintToModelCurvesMapping)
-        {
-            var roof = document.Add(new FootPrintRoof(document) { LevelId = level.Id, typeId = roofType.Id });
-            var loop = CurveLoop.Create(footPrint.items.Select(c => c.Clone()).ToList());
-            var sketch = document.Add(new Sketch(document) { parentId = roof.Id, loops = new[] { loop } });
-            roof.sketchId = sketch.Id;
-            footPrintToModelCurvesMapping = new ModelCurveArray();
-            foreach (var c in loop)
-            {
-                var mc = document.Add(c is Line ? new ModelLine(document) : new ModelCurve(document));
-                mc.parentId = sketch.Id;
-                mc.bic = BuiltInCategory.OST_SketchLines;
-                mc.Location = new LocationCurve(mc, c.Clone());
-                footPrintToModelCurvesMapping.items.Add(mc);
-            }
-            return roof;
         }
 
         public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)

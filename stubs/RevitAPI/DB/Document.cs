@@ -38,7 +38,6 @@ namespace Autodesk.Revit.DB
         {
             Application = application;
             Title = title;
-            IsFamilyDocument = isFamily;
             Settings = new Settings(this);
             ParameterBindings = new BindingMap(this);
             Create = new Creation.Document(this);
@@ -47,7 +46,6 @@ namespace Autodesk.Revit.DB
 
         public Application Application { get; }
         public string Title { get; }
-        public bool IsFamilyDocument { get; }
         public FamilyManager FamilyManager { get; }
         public Settings Settings { get; }
         public BindingMap ParameterBindings { get; }
@@ -58,7 +56,6 @@ namespace Autodesk.Revit.DB
 
         public Element GetElement(ElementId id) => id is not null && elements.TryGetValue(id.IntegerValue, out var e) ? e : null;
         public Element GetElement(string uniqueId) => elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
-        public Element GetElement(Reference reference) => GetElement(reference.ElementId);
 
         public ICollection<ElementId> Delete(ElementId elementId) => Delete(new List<ElementId> { elementId });
         public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)
@@ -242,14 +239,6 @@ namespace Autodesk.Revit.DB
     public partial class ElementType : Element
     {
         internal ElementType(Document document, BuiltInCategory category) : base(document, category) { }
-        public ElementType Duplicate(string name)
-        {
-            if (Document.All.OfType<ElementType>().Any(t => t.GetType() == GetType() && t.name == name))
-                throw new Exceptions.ArgumentException("The name is already in use for this element type.");
-            var copy = (ElementType)Copy();
-            copy.name = name;
-            return Document.Add(copy);
-        }
     }
 
     public partial class Category
@@ -259,7 +248,6 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; }
         public string Name { get; }
         public static Category GetCategory(Document document, BuiltInCategory categoryId) => document.GetCategory(categoryId);
-        public static Category GetCategory(Document document, ElementId categoryId) => document.GetCategory((BuiltInCategory)categoryId.IntegerValue);
         public override string ToString() => Name;
     }
 
@@ -472,7 +460,6 @@ namespace Autodesk.Revit.DB
         readonly View3D view;
         public ReferenceIntersector(ElementFilter filter, FindReferenceTarget targetType, View3D view3d) { this.filter = filter; target = targetType; view = view3d; }
         public bool FindReferencesInRevitLinks { get; set; }
-        public FindReferenceTarget TargetType => target;
 
         public IList<ReferenceWithContext> Find(XYZ origin, XYZ direction)
         {

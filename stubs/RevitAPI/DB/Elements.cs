@@ -1,6 +1,5 @@
 // Stand-in for Revit model elements (Autodesk.Revit.DB and its Architecture/Mechanical/IFC namespaces): locations, walls and joins, floors, roofs, levels, grids, curtain grids, sketches, links, rooms, tags, colours.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB.Architecture;
@@ -94,7 +93,6 @@ namespace Autodesk.Revit.DB
     }
 
     public partial class FloorType : HostObjAttributes { internal FloorType(Document document) : base(document, BuiltInCategory.OST_Floors) { } }
-    public partial class RoofType : HostObjAttributes { internal RoofType(Document document) : base(document, BuiltInCategory.OST_Roofs) { } }
 
     /// <summary>A wall: a box along its location curve, type width wide, from its base to its top constraint or unconnected height.</summary>
     public partial class Wall : HostObject
@@ -193,7 +191,6 @@ namespace Autodesk.Revit.DB
         internal Floor(Document document) : base(document, BuiltInCategory.OST_Floors) { }
         internal ElementId sketchId = ElementId.InvalidElementId;
         public ElementId SketchId => sketchId;
-        public FloorType FloorType => Document.GetElement(typeId) as FloorType;
 
         public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId)
         {
@@ -216,15 +213,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public partial class RoofBase : HostObject
-    {
-        internal RoofBase(Document document) : base(document, BuiltInCategory.OST_Roofs) { }
-        internal ElementId sketchId = ElementId.InvalidElementId;
-        public RoofType RoofType => Document.GetElement(typeId) as RoofType;
-        internal override IEnumerable<GeometryObject> Geometry(Options options) => Floor.Slab(this, sketchId, RoofType.Thickness, 1);
-    }
-
-    public partial class FootPrintRoof : RoofBase { internal FootPrintRoof(Document document) : base(document) { } }
+    public partial class RoofBase : HostObject { internal RoofBase(Document document) : base(document, BuiltInCategory.OST_Roofs) { } }
 
     public partial class Level : Element
     {
@@ -273,7 +262,6 @@ namespace Autodesk.Revit.DB
         internal ElementId sketchPlaneId = ElementId.InvalidElementId;
         internal CurveElement(Document document, BuiltInCategory category) : base(document, category) { }
         public Curve GeometryCurve => ((LocationCurve)Location).Curve;
-        public SketchPlane SketchPlane => Document.GetElement(sketchPlaneId) as SketchPlane;
         internal override IEnumerable<GeometryObject> Geometry(Options options) { yield return GeometryCurve.Clone(); }
     }
 
@@ -284,12 +272,6 @@ namespace Autodesk.Revit.DB
     {
         internal IList<CurveLoop> loops = new CurveLoop[0];
         internal Sketch(Document document) : base(document, BuiltInCategory.OST_SketchLines) { }
-    }
-
-    public partial class ModelCurveArray : IEnumerable
-    {
-        internal readonly List<ModelCurve> items = new List<ModelCurve>();
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
     public partial class SketchPlane : Element
@@ -333,12 +315,6 @@ namespace Autodesk.Revit.DB
         {
             var p = Transform.CreateRotation(XYZ.BasisZ, position.Angle).OfPoint(point);
             return new ProjectPosition(position.EastWest + p.X, position.NorthSouth + p.Y, position.Elevation + p.Z, position.Angle);
-        }
-        public void SetProjectPosition(XYZ point, ProjectPosition position)
-        {
-            Document.CheckModifiable();
-            var p = Transform.CreateRotation(XYZ.BasisZ, position.Angle).OfPoint(point);
-            this.position = new ProjectPosition(position.EastWest - p.X, position.NorthSouth - p.Y, position.Elevation - p.Z, position.Angle);
         }
     }
 

@@ -25,9 +25,7 @@ namespace Autodesk.Revit.DB
         public static XYZ operator *(double d, XYZ a) => a * d;
         public static XYZ operator /(XYZ a, double d) => new XYZ(a.X / d, a.Y / d, a.Z / d);
         public XYZ Add(XYZ source) => this + source;
-        public XYZ Subtract(XYZ source) => this - source;
         public XYZ Multiply(double value) => this * value;
-        public XYZ Divide(double value) => this / value;
         public XYZ Negate() => -this;
         public double GetLength() => Math.Sqrt(DotProduct(this));
         public XYZ Normalize() { var l = GetLength(); return l == 0 ? Zero : this / l; }
@@ -47,20 +45,16 @@ namespace Autodesk.Revit.DB
 
     public partial class UV
     {
-        public UV() { }
         public UV(double u, double v) { U = u; V = v; }
         public double U { get; }
         public double V { get; }
         public static UV operator +(UV a, UV b) => new UV(a.U + b.U, a.V + b.V);
         public static UV operator -(UV a, UV b) => new UV(a.U - b.U, a.V - b.V);
         public static UV operator *(UV a, double d) => new UV(a.U * d, a.V * d);
-        public static UV operator *(double d, UV a) => a * d;
         public static UV operator /(UV a, double d) => new UV(a.U / d, a.V / d);
         public double GetLength() => Math.Sqrt(U * U + V * V);
         public double DotProduct(UV source) => U * source.U + V * source.V;
         public double DistanceTo(UV source) => (this - source).GetLength();
-        public bool IsAlmostEqualTo(UV source) => IsAlmostEqualTo(source, 1e-9);
-        public bool IsAlmostEqualTo(UV source, double tolerance) => DistanceTo(source) <= tolerance;
         public override string ToString() => $"({U:F9}, {V:F9})";
     }
 
@@ -73,14 +67,12 @@ namespace Autodesk.Revit.DB
         public XYZ BasisY { get; set; } = XYZ.BasisY;
         public XYZ BasisZ { get; set; } = XYZ.BasisZ;
         public static Transform Identity => new Transform();
-        public XYZ get_Basis(int i) => i == 0 ? BasisX : i == 1 ? BasisY : BasisZ;
         public void set_Basis(int i, XYZ value) { if (i == 0) BasisX = value; else if (i == 1) BasisY = value; else BasisZ = value; }
         public XYZ OfPoint(XYZ point) => Origin + OfVector(point);
         public XYZ OfVector(XYZ vec) => BasisX * vec.X + BasisY * vec.Y + BasisZ * vec.Z;
         public double Determinant => BasisX.TripleProduct(BasisY, BasisZ);
         public Transform Multiply(Transform right) =>
             new Transform { Origin = OfPoint(right.Origin), BasisX = OfVector(right.BasisX), BasisY = OfVector(right.BasisY), BasisZ = OfVector(right.BasisZ) };
-        public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
         public Transform Inverse
         {
             get
@@ -149,7 +141,6 @@ namespace Autodesk.Revit.DB
 
     public partial class BoundingBoxUV
     {
-        public BoundingBoxUV() { }
         public BoundingBoxUV(double minU, double minV, double maxU, double maxV) { Min = new UV(minU, minV); Max = new UV(maxU, maxV); }
         public UV Min { get; set; } = new UV(0, 0);
         public UV Max { get; set; } = new UV(0, 0);
@@ -490,7 +481,6 @@ namespace Autodesk.Revit.DB
     {
         internal readonly List<Edge> items;
         internal EdgeArray(IEnumerable<Edge> edges) { items = edges.ToList(); }
-        public int Size => items.Count;
 
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }

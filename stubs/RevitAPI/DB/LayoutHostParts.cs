@@ -16,13 +16,6 @@ namespace Autodesk.Revit.DB
         internal IList<CurveLoop> boundaries = new CurveLoop[0];
         internal FilledRegion(Document document, BuiltInCategory category) : base(document, category) { }
 
-        public static FilledRegion Create(Document document, ElementId typeId, ElementId viewId, IList<CurveLoop> boundaries)
-        {
-            var type = document.GetElement(typeId) as ElementType ?? throw new Exceptions.ArgumentException("typeId is not a filled region type.");
-            if (!(document.GetElement(viewId) is View)) throw new Exceptions.ArgumentException("viewId is not a view.");
-            return document.Add(new FilledRegion(document, type.bic) { typeId = typeId, OwnerViewId = viewId, boundaries = boundaries.Select(CurveLoop.CreateViaCopy).ToArray() });
-        }
-
         public IList<CurveLoop> GetBoundaries() => boundaries.Select(CurveLoop.CreateViaCopy).ToList();
     }
 
@@ -95,7 +88,6 @@ namespace Autodesk.Revit.DB
     {
         readonly List<Element> items = new List<Element>();
         public bool Insert(Element element) { if (items.Contains(element)) return false; items.Add(element); return true; }
-        public int Size => items.Count;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 }
@@ -111,7 +103,6 @@ namespace Autodesk.Revit.DB.Events
     {
         readonly Document document;
         internal DocumentChangedEventArgs(Document document) { this.document = document; }
-        public Document GetDocument() => document;
     }
 }
 

@@ -29,7 +29,6 @@ namespace Autodesk.Revit.DB
         public ElementId Id => (Definition as InternalDefinition)?.Id ?? ElementId.InvalidElementId;
         public bool IsReadOnly { get => readOnly || (readOnlyWhen?.Invoke(this) ?? false); internal set => readOnly = value; }
         internal Guid? SharedGuid => (Definition as InternalDefinition)?.GUID;
-        public bool IsShared => SharedGuid != null;
         public Guid GUID => (Definition as InternalDefinition)?.GUID ?? throw new Exceptions.InvalidOperationException("The parameter is not a shared parameter.");
         internal object Value() => compute != null ? compute(this) : value;
         public bool HasValue => Value() != null;
@@ -85,10 +84,7 @@ namespace Autodesk.Revit.DB
     public partial class ParameterSet : IEnumerable
     {
         readonly List<Parameter> items;
-        public ParameterSet() { items = new List<Parameter>(); }
         internal ParameterSet(IEnumerable<Parameter> parameters) { items = parameters.ToList(); }
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -102,21 +98,18 @@ namespace Autodesk.Revit.DB
     public partial class InternalDefinition : Definition
     {
         internal Guid? GUID;
-        internal InternalDefinition(string name, BuiltInParameter builtIn) { Name = name; BuiltInParameter = builtIn; Id = new ElementId(builtIn); }
+        internal InternalDefinition(string name, BuiltInParameter builtIn) { Name = name; Id = new ElementId(builtIn); }
         internal InternalDefinition(SharedParameterElement element, ExternalDefinition source, BuiltInParameterGroup group)
         {
             Name = source.Name; ParameterType = source.ParameterType; ParameterGroup = group; GUID = source.GUID;
-            BuiltInParameter = BuiltInParameter.INVALID; Id = element.Id; Visible = source.Visible;
+            Id = element.Id;
         }
-        public BuiltInParameter BuiltInParameter { get; }
         public ElementId Id { get; }
-        public bool Visible { get; } = true;
     }
 
     public partial class ExternalDefinition : Definition
     {
         public Guid GUID { get; internal set; }
-        public DefinitionGroup OwnerGroup { get; internal set; }
         public bool Visible { get; internal set; } = true;
         public string Description { get; internal set; } = "";
         public bool UserModifiable { get; internal set; } = true;
@@ -164,7 +157,7 @@ namespace Autodesk.Revit.DB
                         Enum.TryParse(Col("DATATYPE"), true, out ParameterType type);
                         group.definitions.Add(new ExternalDefinition
                         {
-                            GUID = new Guid(Col("GUID")), Name = Col("NAME"), ParameterType = type, OwnerGroup = group,
+                            GUID = new Guid(Col("GUID")), Name = Col("NAME"), ParameterType = type,
                             Visible = Col("VISIBLE") != "0", Description = Col("DESCRIPTION"), UserModifiable = Col("USERMODIFIABLE") != "0"
                         });
                     }
@@ -224,7 +217,7 @@ namespace Autodesk.Revit.DB
                 throw new Exceptions.ArgumentException("A definition with this name or GUID already exists.");
             var def = new ExternalDefinition
             {
-                Name = options.Name, ParameterType = options.Type, GUID = options.GUID, OwnerGroup = group,
+                Name = options.Name, ParameterType = options.Type, GUID = options.GUID,
                 Visible = options.Visible, Description = options.Description, UserModifiable = options.UserModifiable
             };
             group.definitions.Add(def);
@@ -280,7 +273,6 @@ namespace Autodesk.Revit.DB
         int IndexOf(Definition key) => entries.FindIndex(e => e.definition == key || (key is ExternalDefinition x && e.definition.GUID == x.GUID));
         public bool Contains(Definition key) => IndexOf(key) >= 0;
         public Binding this[Definition key] { get { var i = IndexOf(key); return i >= 0 ? entries[i].binding : null; } }
-        public bool Insert(Definition key, Binding item) => Insert(key, item, BuiltInParameterGroup.PG_DATA);
         public bool Insert(Definition key, Binding item, BuiltInParameterGroup parameterGroup)
         {
             document.CheckModifiable();
@@ -289,7 +281,6 @@ namespace Autodesk.Revit.DB
             entries.Add((Resolve(key, parameterGroup), (ElementBinding)item));
             return true;
         }
-        public bool ReInsert(Definition key, Binding item) => ReInsert(key, item, BuiltInParameterGroup.PG_DATA);
         public bool ReInsert(Definition key, Binding item, BuiltInParameterGroup parameterGroup)
         {
             document.CheckModifiable();

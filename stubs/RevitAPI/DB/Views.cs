@@ -20,7 +20,6 @@ namespace Autodesk.Revit.DB
         internal bool cropActive;
         internal int scale = 96;
         internal ElementId sketchPlaneId = ElementId.InvalidElementId, primaryViewId = ElementId.InvalidElementId;
-        internal CurveLoop cropShape;
 
         internal View(Document document, ViewType viewType, BuiltInCategory category = BuiltInCategory.OST_Views) : base(document, category)
         {
@@ -160,12 +159,9 @@ namespace Autodesk.Revit.DB
             var local = boundary.Points().Select(view.Frame().Inverse.OfPoint).ToList();
             if (local.Any(p => Math.Abs(p.Z - local[0].Z) > 1e-6)) throw new Exceptions.ArgumentException("The boundary does not lie in the view's plane.");
             var box = GeometryMath.Box(local);
-            view.cropShape = CurveLoop.CreateViaCopy(boundary);
             view.cropMin = new XYZ(box.Min.X, box.Min.Y, view.cropMin.Z);
             view.cropMax = new XYZ(box.Max.X, box.Max.Y, view.cropMax.Z);
         }
-
-        public IList<CurveLoop> GetCropShape() => view.cropShape == null ? new List<CurveLoop>() : new List<CurveLoop> { CurveLoop.CreateViaCopy(view.cropShape) };
     }
 
     public partial class ViewPlan : View

@@ -23,8 +23,6 @@ namespace Autodesk.Revit.UI
 
     public partial class ExternalCommandData
     {
-        // Host part (not Revit API): the host hands this to a command it runs.
-        public ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; }
     }
 
@@ -39,9 +37,6 @@ namespace Autodesk.Revit.UI
     {
         readonly List<RibbonPanel> panels = new List<RibbonPanel>();
 
-        // Host part (not Revit API): the host makes it for its add-ins' start-up.
-        public UIControlledApplication(Application application) { ControlledApplication = new ControlledApplication(application); }
-
         public ControlledApplication ControlledApplication { get; }
 
         /// <summary>A new panel on the Add-Ins tab; panel names are unique.</summary>
@@ -52,8 +47,6 @@ namespace Autodesk.Revit.UI
             panels.Add(panel);
             return panel;
         }
-
-        public List<RibbonPanel> GetRibbonPanels() => panels.ToList();
     }
 
     public partial class RibbonPanel
@@ -65,47 +58,31 @@ namespace Autodesk.Revit.UI
         public RibbonItem AddItem(RibbonItemData itemData)
         {
             if (items.Any(i => i.Name == itemData.Name)) throw new Exceptions.ArgumentException("An item with this name already exists on the panel.");
-            var data = (PushButtonData)itemData;
-            var button = new PushButton { Name = data.Name, ItemText = data.Text, AssemblyName = data.AssemblyName, ClassName = data.ClassName };
+            var button = new PushButton { Name = itemData.Name };
             items.Add(button);
             return button;
         }
-
-        public IList<RibbonItem> GetItems() => items.ToList();
     }
 
     public abstract partial class RibbonItemData
     {
-        protected RibbonItemData(string name, string text) { Name = name; Text = text; }
+        protected RibbonItemData(string name, string text) { Name = name; }
         public string Name { get; }
-        public string Text { get; set; }
     }
 
     public partial class PushButtonData : RibbonItemData
     {
-        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
-        {
-            AssemblyName = assemblyName;
-            ClassName = className;
-        }
-        public string AssemblyName { get; set; }
-        public string ClassName { get; set; }
+        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { }
     }
 
     public abstract partial class RibbonItem
     {
         public string Name { get; internal set; }
-        public string ItemText { get; set; }
     }
 
     public partial class RibbonButton : RibbonItem { }
 
-    /// <summary>A button that runs the external command ClassName from AssemblyName.</summary>
-    public partial class PushButton : RibbonButton
-    {
-        public string AssemblyName { get; internal set; }
-        public string ClassName { get; internal set; }
-    }
+    public partial class PushButton : RibbonButton { }
 }
 
 namespace Autodesk.Revit.UI.Selection

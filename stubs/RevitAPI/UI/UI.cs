@@ -61,29 +61,17 @@ namespace Autodesk.Revit.UI
 
     public enum TaskDialogResult { None, Ok, Cancel, Yes, No, Close }
 
-    [Flags]
-    public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Close = 32 }
-
     public partial class TaskDialog
     {
-        // Host part (not Revit API): the dialogs shown (title, instruction, content) and the button the user presses next (None: the first button shown).
-        public static readonly List<(string Title, string MainInstruction, string MainContent)> Shown = new List<(string, string, string)>();
-        public static TaskDialogResult HostAnswer { get; set; } = TaskDialogResult.None;
+        // Host part (not Revit API): the dialogs shown (title, instruction).
+        public static readonly List<(string Title, string MainInstruction)> Shown = new List<(string, string)>();
 
-        public TaskDialog(string title) { Title = title; }
-        public string Title { get; set; }
-        public string MainInstruction { get; set; }
-        public string MainContent { get; set; }
-        public TaskDialogCommonButtons CommonButtons { get; set; } = TaskDialogCommonButtons.Close;
-
-        public TaskDialogResult Show()
+        /// <summary>This dialog has only the Close button, which the user presses.</summary>
+        public static TaskDialogResult Show(string title, string mainInstruction)
         {
-            lock (Shown) Shown.Add((Title, MainInstruction, MainContent));
-            if (HostAnswer != TaskDialogResult.None && CommonButtons.HasFlag((TaskDialogCommonButtons)Enum.Parse(typeof(TaskDialogCommonButtons), HostAnswer.ToString()))) return HostAnswer;
-            var first = Enum.GetValues(typeof(TaskDialogCommonButtons)).Cast<TaskDialogCommonButtons>().FirstOrDefault(b => b != 0 && CommonButtons.HasFlag(b));
-            return first == 0 ? TaskDialogResult.Close : (TaskDialogResult)Enum.Parse(typeof(TaskDialogResult), first.ToString());
+            lock (Shown) Shown.Add((title, mainInstruction));
+            return TaskDialogResult.Close;
         }
-        public static TaskDialogResult Show(string title, string mainInstruction) => new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
     }
 
     public partial interface IExternalEventHandler
@@ -145,7 +133,6 @@ namespace Autodesk.Revit.UI.Selection
         public Queue<Reference> HostPicks { get; } = new Queue<Reference>();
 
 
-        public Reference PickObject(ObjectType objectType, string statusPrompt) => PickObject(objectType, null, statusPrompt);
         public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
         {
             while (HostPicks.Count > 0)
