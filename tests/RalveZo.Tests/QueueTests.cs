@@ -137,7 +137,7 @@ namespace RalveZo.Tests
             }
 
             Assert.True(HostStatics.Shown("Layout", "Room 1 has no boundary."));
-            Assert.True(HostStatics.Shown("Error", "Attempt to modify the model outside of transaction."));
+            Assert.True(HostStatics.Shown("Error", "No transaction is open: the document cannot be changed."));
         }
     }
 }

@@ -79,7 +79,7 @@ namespace Autodesk.Revit.DB
 
         internal void CheckModifiable()
         {
-            if (!IsModifiable) throw new ModificationOutsideTransactionException("Attempt to modify the model outside of transaction.");
+            if (!IsModifiable) throw new ModificationOutsideTransactionException("No transaction is open: the document cannot be changed.");
         }
 
         internal T Add<T>(T element) where T : Element
@@ -374,7 +374,7 @@ namespace Autodesk.Revit.DB
         public ElementClassFilter(Type type) : this(type, false) { }
         public ElementClassFilter(Type type, bool inverted)
         {
-            if (NotNative.Contains(type)) throw new Exceptions.ArgumentException($"Input type({type.Name}) is of an element type that exists in the API, but not in Revit's native object model. Try using {type.Name}Filter instead.");
+            if (NotNative.Contains(type)) throw new Exceptions.ArgumentException($"{type.Name} cannot be filtered by class; filter it with its own {type.Name}Filter.");
             ElementClass = type; Inverted = inverted;
         }
         public Type ElementClass { get; }

@@ -251,7 +251,7 @@ namespace Autodesk.Revit.DB
         public static Line CreateBound(XYZ endpoint1, XYZ endpoint2)
         {
             var len = endpoint1.DistanceTo(endpoint2);
-            if (len < 1.0 / 384) throw new Exceptions.ArgumentsInconsistentException("Curve length is too small for Revit's tolerance.");
+            if (len < 1.0 / 384) throw new Exceptions.ArgumentsInconsistentException("The line is shorter than the shortest line the document allows.");
             return Make(endpoint1, endpoint2 - endpoint1, 0, len, true);
         }
         public static Line CreateUnbound(XYZ origin, XYZ direction) => Make(origin, direction, 0, 0, false);

@@ -143,7 +143,7 @@ namespace Autodesk.Revit.UI.Selection
                     (objectType == ObjectType.Element ? selectionFilter.AllowElement(e) : selectionFilter.AllowElement(e) && selectionFilter.AllowReference(r, r.GlobalPoint));
                 if (allowed) return r;
             }
-            throw new Exceptions.OperationCanceledException("The user aborted the pick operation.");
+            throw new Exceptions.OperationCanceledException("The pick was cancelled.");
         }
     }
 }

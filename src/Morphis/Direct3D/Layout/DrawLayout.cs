@@ -388,10 +388,10 @@ namespace RalveZo.Morphis.Direct3D.Layout
 
             foreach (var p in points)
             {
-                var p1 = new Vector3(size, size, p.Z);
-                var p2 = new Vector3(-size, -size, p.Z);
-                var p3 = new Vector3(-size, size, p.Z);
-                var p4 = new Vector3(size, -size, p.Z);
+                var p1 = new Vector3(size, size, 0);
+                var p2 = new Vector3(-size, -size, 0);
+                var p3 = new Vector3(-size, size, 0);
+                var p4 = new Vector3(size, -size, 0);
 
                 // The corners are built around the origin and then translated by the point.
                 var transform = new Transform();
