@@ -112,6 +112,10 @@ namespace RalveZo.Tests
             Assert.Equal(ElementId.InvalidElementId, linkId);
             Assert.Same(host.Walls[2], host.Doc.GetElement(own, out linkDoc));
             Assert.Null(linkDoc);
+
+            // With the link removed, the reference into it finds nothing.
+            host.Run(() => host.Doc.Delete(link.Id));
+            Assert.Null(host.Doc.GetElement(intoLink, out linkDoc));
         }
     }
 }

@@ -25,6 +25,10 @@ namespace RalveZo.Tests
             Assert.True(LineUtil.IsPointOnLine(P(5, 0), a));
             Assert.False(a.IsPointOnLine(P(10, 0), false));
             Assert.False(LineUtil.IsPointOnLine(P(11, 0), a));
+            // Long lines: a point along the line lies on it, and a line along it is collinear with it.
+            var longLine = L(P(0, 0), P(1000.3, 700.7));
+            Assert.True(LineUtil.IsPointOnLine(P(200.06, 140.14), longLine));
+            Assert.True(longLine.IsCollinear(L(P(200.06, 140.14), P(600.18, 420.42))));
 
             var plane = Plane.CreateByNormalAndOrigin(XYZ.BasisZ, P(0, 0, 2));
             var up = L(P(1, 1), P(1, 1, 5));
@@ -65,6 +69,10 @@ namespace RalveZo.Tests
             Assert.Equal(2, joined.Count);
             Same(P(9, 0), joined[1].GetEndPoint(1));
             Assert.Equal(9, joined[1].Length, 9);
+            // A line bridging two kept lines joins all three; lines running the other way join by their extents.
+            var bridged = LineUtil.JoinCollinearLinesFromUnorderedList(new List<Line> { L(P(0, 0), P(4, 0)), L(P(6, 0), P(10, 0)), L(P(3, 0), P(7, 0)) }, 1e-4);
+            Assert.Equal(10, bridged.Single().Length, 9);
+            Assert.Equal(9, LineUtil.JoinCollinearLinesFromUnorderedList(new List<Line> { L(P(5, 0), P(0, 0)), L(P(9, 0), P(4, 0)) }, 1e-4).Single().Length, 9);
 
             Assert.True(a.IsSameLine(L(P(10, 0), P(0, 0))));
             Assert.False(a.IsSameLine(L(P(0, 0), P(9, 0))));
@@ -156,6 +164,7 @@ namespace RalveZo.Tests
             Assert.Equal(2, new UV(1, 2).ToXY().Y);
             Assert.Equal(2, new UV(1, 2).ToVector3().ToUV().V, 6);
             Assert.True(XYZ.BasisX.IsPerpendicular(XYZ.BasisY));
+            Assert.False(XYZ.BasisX.IsPerpendicular(P(-1, 0.1)));
             Assert.True(XYZ.BasisX.IsParallel(-XYZ.BasisX));
             Assert.False(XYZ.BasisX.IsParallel(XYZ.BasisY));
             Assert.Equal(3, P(0, 0).DistanceToAlongVector(P(3, 4), XYZ.BasisX), 9);
@@ -189,6 +198,12 @@ namespace RalveZo.Tests
             Assert.True(L(P(0, 0), P(5, 0)).Overlaps(L(P(3, 0), P(8, 0)), true));
             Assert.False(L(P(0, 0), P(5, 0)).Overlaps(L(P(5, 0), P(8, 0)), false));
             Assert.False(L(P(0, 0), P(4, 4)).Overlaps(L(P(0, 4), P(4, 0)), true));
+        }
+
+        [Fact]
+        public void ColorExtensions_keep_an_opaque_colour_opaque()
+        {
+            Assert.Equal(255, RalveZo.Revit.Extensions.ColorExtensions.ToSystemColor(new ColorWithTransparency(10, 20, 30, 0)).A);
         }
 
         [Fact]

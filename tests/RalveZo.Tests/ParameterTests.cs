@@ -131,6 +131,8 @@ namespace RalveZo.Tests
             Assert.Same(m.Walls[0], ParameterUtil.GetParameterByCategoryAndId(m.Doc, (int)BuiltInCategory.OST_Walls, (int)BuiltInParameter.WALL_BASE_OFFSET).Element);
             Assert.IsType<WallType>(ParameterUtil.GetParameterByCategoryAndId(m.Doc, BuiltInCategory.OST_Walls, fireId).Element);
             Assert.Null(ParameterUtil.GetParameterByCategoryAndId(m.Doc, BuiltInCategory.OST_MEPSpaces, fireId));
+            // Rooms have no types to fall back on.
+            Assert.Null(ParameterUtil.GetParameterByCategoryAndId(m.Doc, BuiltInCategory.OST_Rooms, fireId));
         }
     }
 }

@@ -142,8 +142,12 @@ namespace RalveZo.Tests
             var threeD = model.ViewType(ViewFamily.ThreeDimensional);
             var elevations = ViewCreation.CreateElevationsByLevel(model.Plan, model.ViewType(ViewFamily.Elevation), new List<string> { "Level 1 - East" }, 1);
             Assert.Equal(new[] { "Level 1 - East_1", "Level 1 - South", "Level 1 - West", "Level 1 - North" }, elevations.Select(e => e.Name));
-            Same(P(-1.0 / 3, 5), elevations[0].CropBox.Transform.Origin);
-            Same(P(10, 10 + 1.0 / 3), elevations[1].CropBox.Transform.Origin);
+            Same(P(20 + 1.0 / 3, 5), elevations[0].CropBox.Transform.Origin);
+            Same(P(10, -1.0 / 3), elevations[1].CropBox.Transform.Origin);
+            Same(P(-1.0 / 3, 5), elevations[2].CropBox.Transform.Origin);
+            Same(P(10, 10 + 1.0 / 3), elevations[3].CropBox.Transform.Origin);
+            // Inside the caller's transaction too.
+            Assert.Equal(4, model.Run(() => ViewCreation.CreateElevationsByLevel(model.Plan, model.ViewType(ViewFamily.Elevation), elevations.Select(e => e.Name).ToList(), 1)).Count);
             Assert.DoesNotContain(new FilteredElementCollector(model.Doc).OfClass(typeof(View3D)), v => v.Id != model.View3D.Id);
 
             var level = ViewCreation.CreateLevel3DView(model.Level, threeD, 1);
@@ -173,7 +177,7 @@ namespace RalveZo.Tests
         }
 
         [Fact]
-        public void UpdateName_increments_a_taken_name_once_or_up_the_given_list()
+        public void UpdateName_increments_a_taken_name_until_it_is_free_or_up_the_given_list()
         {
             var model = new TestModel();
             var planType = model.ViewType(ViewFamily.FloorPlan);
@@ -184,7 +188,8 @@ namespace RalveZo.Tests
                 Assert.True(first.UpdateName("V1"));
                 Assert.True(second.UpdateName("V1"));
                 Assert.Equal("V1_1", second.Name);
-                Assert.Throws<Autodesk.Revit.Exceptions.ArgumentException>(() => third.UpdateName("V1"));
+                Assert.True(third.UpdateName("V1"));
+                Assert.Equal("V1_2", third.Name);
                 Assert.Equal("V2_2", third.UpdateName("V2", new List<string> { "V2", "V2_1" }));
             });
             Assert.Equal("V2_2", third.Name);

@@ -53,6 +53,7 @@ namespace RalveZo.Tests
 
             // East starts where south ends; south, made first, leads there.
             Assert.Contains(south, east.GetElementsThatFormCorner(0));
+            Assert.DoesNotContain(east, east.GetElementsThatFormCorner(0));
             Assert.Same(south, east.GetWallThatFormsCorner(0));
             Assert.True(south.IsPrimary(1));
             Assert.False(east.IsPrimary(0));
@@ -92,6 +93,7 @@ namespace RalveZo.Tests
             Assert.Null(free.GetWallThatFormsCorner(0));
             Assert.False(free.IsPrimary(0));
             free.MakePrimaryAtCorner(0);
+            free.MakeSecondaryAtCorner(0);
             Assert.Null(GetParallelOutsideFaceOfJoinedWalls(free, 1, out var none));
             Assert.Equal(0, none);
         }
@@ -130,7 +132,7 @@ namespace RalveZo.Tests
             var model = new TestModel(withFloorAbove: false);
             var south = model.Walls[0];
 
-            model.Run(() => ExtendWallToFloorOrRoofAbove(model.Doc, model.View3D, south, true));
+            ExtendWallToFloorOrRoofAbove(model.Doc, model.View3D, south, true);
             Assert.Equal(model.LevelAbove.Id, south.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).AsElementId());
             Assert.Equal(12, south.Height(), 9);
         }

@@ -249,9 +249,13 @@ namespace RalveZo.Revit.Elements
 				{
 					var reference     = referenceContext2.GetReference();
 
-					// This write runs without a transaction of its own, so the caller must already
-					// have one open.
-					w.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).Set(reference.ElementId);
+					// As above, a transaction is started only when the caller has none open.
+					using (Transaction t = new Transaction(currentDoc))
+					{
+						if (!currentDoc.IsModifiable) t.Start("Set Wall Top Constraint");
+						w.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).Set(reference.ElementId);
+						if (t.HasStarted()) t.Commit();
+					}
 				}
 			}
 		}
@@ -340,9 +344,9 @@ namespace RalveZo.Revit.Elements
 			var walls  = (wall.Location as LocationCurve).get_ElementsAtJoin(endPointIndex);
 			foreach (Element w in walls)
 			{
-				// Yields a joined element only if that element also lists this wall at one of its
-				// own ends, so one-sided joins are left out.
-				if (w.Location is LocationCurve lc && (lc.get_ElementsAtJoin(0).Cast<Element>().Contains(wall) || lc.get_ElementsAtJoin(1).Cast<Element>().Contains(wall)))
+				// Yields another joined element only if that element also lists this wall (by id) at
+				// one of its own ends, so one-sided joins are left out.
+				if (!w.Id.Equals(wall.Id) && w.Location is LocationCurve lc && (lc.get_ElementsAtJoin(0).Cast<Element>().Any(e => e.Id.Equals(wall.Id)) || lc.get_ElementsAtJoin(1).Cast<Element>().Any(e => e.Id.Equals(wall.Id))))
 					yield return w;
 			}
 		}
@@ -475,8 +479,8 @@ namespace RalveZo.Revit.Elements
 			var location      = wall.Location as LocationCurve;
 			var elementArray  = location.get_ElementsAtJoin(endPointIndex);
 
-			// Only a wall that leads at this end is demoted.
-			if (!wall.Id.Equals(elementArray[0]?.Id))
+			// Only a wall that leads at this end is demoted; nothing joins at a free end.
+			if (elementArray.IsEmpty || !wall.Id.Equals(elementArray[0].Id))
 			{
 				return;
 			}

@@ -17,9 +17,9 @@ namespace RalveZo.Revit.Extensions
 
         public static ColorWT ToColorWithTransparency(this SColor color)
         {
-            // Alpha is passed as Revit transparency. The scales run in opposite directions: media
-            // alpha 255 is opaque, while Revit transparency 255 is fully clear.
-            return new ColorWT(color.R, color.G, color.B, color.A);
+            // The scales run in opposite directions: media alpha 255 is opaque, while Revit
+            // transparency 255 is fully clear, so transparency is 255 minus alpha.
+            return new ColorWT(color.R, color.G, color.B, (uint)(255 - color.A));
         }
 
         public static Color ToRevitColor(this SColor color)
@@ -29,14 +29,13 @@ namespace RalveZo.Revit.Extensions
 
         public static SColor ToMediaColor(this ColorWT color)
         {
-            // Transparency is copied straight into alpha without inverting it, so both conversions
-            // keep the raw byte.
-            return SColor.FromArgb((byte)color.GetTransparency(), (byte)color.GetRed(), (byte)color.GetGreen(), (byte)color.GetBlue());
+            // Alpha is 255 minus the transparency, the inverse of ToColorWithTransparency.
+            return SColor.FromArgb((byte)(255 - color.GetTransparency()), (byte)color.GetRed(), (byte)color.GetGreen(), (byte)color.GetBlue());
         }
 
         public static SDColor ToSystemColor(this ColorWT color)
         {
-            return SDColor.FromArgb((byte)color.GetTransparency(), (byte)color.GetRed(), (byte)color.GetGreen(), (byte)color.GetBlue());
+            return SDColor.FromArgb((byte)(255 - color.GetTransparency()), (byte)color.GetRed(), (byte)color.GetGreen(), (byte)color.GetBlue());
         }
     }
 }

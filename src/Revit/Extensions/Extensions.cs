@@ -58,10 +58,9 @@ namespace RalveZo.Revit.Extensions
             if (eId != ElementId.InvalidElementId)
             {
                 RevitLinkInstance rvtLinkInstance = doc.GetElement(eId) as RevitLinkInstance;
-                // GetLinkDocument returns null when the link is not loaded, so the next line then
-                // throws.
-                linkedDocument = rvtLinkInstance.GetLinkDocument();
-                return linkedDocument.GetElement(elementId);
+                // No link instance under that id, or a link that is not loaded, gives no element.
+                linkedDocument = rvtLinkInstance?.GetLinkDocument();
+                return linkedDocument?.GetElement(elementId);
             }
 
             return doc.GetElement(elementId);

@@ -3,6 +3,7 @@ using Autodesk.Revit.Exceptions;
 using RalveZo.Common.Utils;
 using RalveZo.Revit.Geometry.Extensions;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace RalveZo.Revit.Extensions
 {
@@ -29,9 +30,9 @@ namespace RalveZo.Revit.Extensions
             }
             catch (ArgumentException)
             {
-                // Only one increment is tried; if the incremented name also exists, the second
-                // ArgumentException propagates to the caller.
-                v.Name = StringUtil.IncrementAlphanumString(name);
+                // Increments past every name the document's views already use, so V1_1, V1_2 and
+                // on until one is free.
+                v.UpdateName(name, new FilteredElementCollector(v.Document).OfClass(typeof(View)).Select(x => x.Name).ToList());
             }
 
             return failed;

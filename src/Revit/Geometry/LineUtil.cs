@@ -44,17 +44,12 @@ namespace RalveZo.Revit.Geometry
         }
 
         /// <summary>
-        /// Heron's formula; for nearly collinear points the product under the root can go slightly
-        /// negative from rounding, which gives NaN, and a NaN area fails the zero test.
+        /// Half the length of the cross product of two sides, which stays near zero for collinear
+        /// points on long lines, where Heron's formula loses it to rounding.
         /// </summary>
         private static double CalcAreaOfTriangleFrom3dPoints(XYZ a, XYZ b, XYZ c)
         {
-            double sideA = XYZMath.FindDistance(a, b);
-            double sideB = XYZMath.FindDistance(b, c);
-            double sideC = XYZMath.FindDistance(c, a);
-
-            double s = (sideA + sideB + sideC) / 2;
-            return System.Math.Sqrt(s * (s - sideA) * (s - sideB) * (s - sideC));
+            return (b - a).CrossProduct(c - a).GetLength() / 2;
         }
 
 
@@ -337,14 +332,16 @@ namespace RalveZo.Revit.Geometry
                     foreach (var overlappingLine in overlapping)
                     {
                         newLines.Remove(overlappingLine);
-                        var smallestBasePoint =
-                          XYZUtil.GetLeftOrBottomMostPoint(initialLine.GetEndPoint(0), overlappingLine.GetEndPoint(0));
+                        var smallestBasePoint = XYZUtil.GetLeftOrBottomMostPoint(
+                          XYZUtil.GetLeftOrBottomMostPoint(currentLine.GetEndPoint(0), currentLine.GetEndPoint(1)),
+                          XYZUtil.GetLeftOrBottomMostPoint(overlappingLine.GetEndPoint(0), overlappingLine.GetEndPoint(1)));
 
-                        var largestEndPoint =
-                          XYZUtil.GetRightOrTopMostPoint(initialLine.GetEndPoint(1), overlappingLine.GetEndPoint(1));
+                        var largestEndPoint = XYZUtil.GetRightOrTopMostPoint(
+                          XYZUtil.GetRightOrTopMostPoint(currentLine.GetEndPoint(0), currentLine.GetEndPoint(1)),
+                          XYZUtil.GetRightOrTopMostPoint(overlappingLine.GetEndPoint(0), overlappingLine.GetEndPoint(1)));
 
-                        // Each merge uses initialLine, not currentLine, so with several
-                        // overlapping lines only the last merge decides the result.
+                        // Each merge grows currentLine, from the extreme end points of both lines
+                        // whichever way they run, so every overlapping span is kept.
                         currentLine = Autodesk.Revit.DB.Line.CreateBound(smallestBasePoint, largestEndPoint);
                     }
                 }

@@ -42,6 +42,7 @@ namespace RalveZo.Revit.Geometry
             {
                 ComputeReferences = true
             });
+            if (geo == null) return null;
 
             foreach (var obj in geo)
             {

@@ -80,10 +80,9 @@ namespace RalveZo.Revit.Geometry
 
         public static string GetWpfPathPoint(XYZ p)
         {
-            // Rounds by adding 0.5 and truncating toward zero. This works for positive values, but
-            // for example -2.7 becomes -2.
-            int x = (int)(p.X + 0.5);
-            int y = (int)(p.Y + 0.5);
+            // Rounds half up by adding 0.5 and flooring, so -2.7 becomes -3 and 2.5 becomes 3.
+            int x = (int)System.Math.Floor(p.X + 0.5);
+            int y = (int)System.Math.Floor(p.Y + 0.5);
             // WPF's Y axis grows downward, so model Y is negated. The output is "x y".
             y = -y;
 

@@ -124,9 +124,8 @@ namespace RalveZo.Revit.Parameters
                 if (p is null)
                 {
                     ele = doc.NewCollector().OfCategory(categoryId).WhereElementIsElementType().FirstElement();
-                    // This assumes the category also has an element type; if none exists, ele is
-                    // null here.
-                    p = ele.GetParameterById(parameterId);
+                    // A category with no element type, such as rooms, gives null.
+                    p = ele?.GetParameterById(parameterId);
                 }
 
                 return p;

@@ -41,10 +41,10 @@ namespace RalveZo.Revit.Views
 
                 if (rotate)
                 {
-                    // The angle is rounded to four decimals before the comparison with 90 degrees
-                    // and zero.
+                    // The angle is rounded to four decimals, as is 90 degrees, and neither 90 degrees
+                    // nor zero turns the view.
                     var angleToRotate = Math.Round(ViewUtil.FindAngleToRotate(roomOutline), 4);
-                    if (angleToRotate != M.Angle2Rads(90.0) || angleToRotate != 0)
+                    if (angleToRotate != Math.Round(M.Angle2Rads(90.0), 4) && angleToRotate != 0)
                         ViewUtil.RotateView(floorplan, angleToRotate);
                 }
 
@@ -255,7 +255,7 @@ namespace RalveZo.Revit.Views
 
                 //Rotate
                 var angleToRotate = Math.Round(ViewUtil.FindAngleToRotate(loopinsideroom), 4);
-                if (angleToRotate != M.Angle2Rads(90.0) || angleToRotate != 0)
+                if (angleToRotate != Math.Round(M.Angle2Rads(90.0), 4) && angleToRotate != 0)
                     ViewUtil.RotateView(view, angleToRotate);
 
                 if (t.HasStarted()) t.Commit();
@@ -389,15 +389,12 @@ namespace RalveZo.Revit.Views
                 double faceOneWidth = 1, faceOneHeight = 1;
                 foreach (var c in faceOneCurves)
                 {
-                    // The first edge that is not vertical gives the width; vertical edges met
-                    // before it set the height, and both stay 1 if none is found.
+                    // Edges that are not vertical give the width and vertical edges the height,
+                    // in whatever order the loop lists them; both stay 1 if none is found.
                     if (!c.Direction().IsParallel(XYZ.BasisZ, 0.0001))
-                    {
                         faceOneWidth = c.Length;
-                        break;
-                    }
-
-                    faceOneHeight = c.Length;
+                    else
+                        faceOneHeight = c.Length;
                 }
 
 
@@ -493,10 +490,11 @@ namespace RalveZo.Revit.Views
 
             using (Transaction t = new Transaction(doc))
             {
-                // This transaction exists only to build a throwaway 3D view so the level's extents
-                // can be measured; it is rolled back before anything else is created, so no view
-                // survives from this step.
-                t.Start("TEMP DO NOT COMMIT");
+                // This transaction (a sub-transaction inside the caller's open one) exists only to
+                // build a throwaway 3D view so the level's extents can be measured; it is rolled
+                // back before anything else is created, so no view survives from this step.
+                var temp = doc.IsModifiable ? new SubTransaction(doc) : null;
+                if (temp != null) temp.Start(); else t.Start("TEMP DO NOT COMMIT");
 
                 ElementId threeDViewType = ViewUtil.GetViewTypeIdByType(doc, ViewType.ThreeD);
                 View3D view3D = ViewCreation.CreateLevel3DView(level, threeDViewType, cropOffset);
@@ -509,7 +507,7 @@ namespace RalveZo.Revit.Views
                 var maxXYZ = levelBB.Max;
                 // Roll back only after Min and Max are copied out; the points are plain values and
                 // stay usable once the view is gone.
-                t.RollBack();
+                if (temp != null) temp.RollBack(); else t.RollBack();
 
                 double levelElev = level.Elevation;
 
@@ -519,9 +517,9 @@ namespace RalveZo.Revit.Views
                 XYZ pRtDown = new XYZ(maxXYZ.X, minXYZ.Y, levelElev);
 
                 XYZ eastAt = ThirdParty.Revit.XYZMath.FindMidPoint(pMax, pRtDown);
-                XYZ northAt = ThirdParty.Revit.XYZMath.FindMidPoint(pRtDown, pMin);
+                XYZ southAt = ThirdParty.Revit.XYZMath.FindMidPoint(pRtDown, pMin);
                 XYZ westAt = ThirdParty.Revit.XYZMath.FindMidPoint(pMin, pLtUp);
-                XYZ southAt = ThirdParty.Revit.XYZMath.FindMidPoint(pLtUp, pMax);
+                XYZ northAt = ThirdParty.Revit.XYZMath.FindMidPoint(pLtUp, pMax);
 
                 // The same transaction object is started a second time after the rollback, unless
                 // a caller already holds an open transaction.
@@ -531,7 +529,7 @@ namespace RalveZo.Revit.Views
                 foreach (var elevationName in new[] {"East", "South", "West", "North"})
                 {
                     var newelevation =
-                        ElevationMarker.CreateElevationMarker(doc, elevationViewTypeId, new[] {westAt, southAt, eastAt, northAt}[
+                        ElevationMarker.CreateElevationMarker(doc, elevationViewTypeId, new[] {eastAt, southAt, westAt, northAt}[
                             elevations.Count], scale).CreateElevation(doc, levelPlan.Id, elevations.Count);
                     newelevation.UpdateName(levelName + " - " + elevationName, existingViewNames);
 

@@ -330,6 +330,28 @@ namespace Autodesk.Revit.DB
         public void Dispose() { if (HasStarted()) RollBack(); }
     }
 
+    /// <summary>A part of an open transaction that can be rolled back on its own.</summary>
+    public partial class SubTransaction : IDisposable
+    {
+        readonly Document document;
+        Action restore;
+
+        public SubTransaction(Document document) { this.document = document; }
+        public TransactionStatus Start()
+        {
+            if (!document.IsModifiable) throw new Exceptions.InvalidOperationException("A sub-transaction needs an open transaction.");
+            restore = document.Save();
+            return TransactionStatus.Started;
+        }
+        public TransactionStatus RollBack()
+        {
+            restore?.Invoke();
+            restore = null;
+            return TransactionStatus.RolledBack;
+        }
+        public void Dispose() => RollBack();
+    }
+
     public partial class FailureHandlingOptions
     {
         IFailuresPreprocessor preprocessor;

@@ -44,7 +44,7 @@ namespace RalveZo.Revit.Geometry.Extensions
 
         public static bool IsPerpendicular(this XYZ x, XYZ y)
         {
-            return x.DotProduct(y) < 0.001;
+            return System.Math.Abs(x.DotProduct(y)) < 0.001;
         }
 
         public static bool IsParallel(this XYZ x, XYZ y, double tolerance = 0.0001)

@@ -91,6 +91,9 @@ namespace RalveZo.Revit.Parameters.Shared
                 // manager.
                 var def = GetExternalDefinitionFromCurrentSharedParamFileByGuid(guid);
                 AddSharedParameterToProject(def, new List<BuiltInCategory> { bc }); //add to project
+
+                //reset file
+                UpdateSharedParamFile(userSharedParamPath, out _);
             }
         }
 
@@ -217,7 +220,7 @@ namespace RalveZo.Revit.Parameters.Shared
         public ExternalDefinition GetExternalDefinition(string param, string groupName)
         {
             if (File.Exists(application.SharedParametersFilename))
-                if (application.OpenSharedParameterFile().Groups[groupName].Definitions[param] is ExternalDefinition def)
+                if (application.OpenSharedParameterFile().Groups[groupName]?.Definitions[param] is ExternalDefinition def)
                     return def;
             return null;
         }

@@ -16,9 +16,9 @@ namespace RalveZo.Revit.Parameters.Shared
 
         public IList<string> ReadSharedParametersFromFile()
         {
-            // Opened for read and write although it is only read, so a read-only file fails to
-            // open. The stream is closed when the reader is disposed.
-            var sharedParamsFileStream = new FileStream(FilePath, FileMode.Open, FileAccess.ReadWrite);
+            // Opened for reading only, so a read-only file can be read. The stream is closed when
+            // the reader is disposed.
+            var sharedParamsFileStream = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
             IList<string> parameterList = new List<string>();
             using (var sharedParamsReader = new StreamReader(sharedParamsFileStream))
             {
