@@ -20,15 +20,21 @@ namespace Autodesk.Revit.DB.DirectContext3D
 
     public enum VertexFormatBits { Position, PositionColored, PositionNormal, PositionNormalColored }
 
-    public partial class VertexFormat
+    public partial class VertexFormat : IDisposable
     {
+        // Nothing native is held here to release.
+        public void Dispose() { }
+
         public VertexFormatBits FormatBits { get; }
 
         public VertexFormat(VertexFormatBits formatBits) { FormatBits = formatBits; }
     }
 
-    public partial class EffectInstance
+    public partial class EffectInstance : IDisposable
     {
+        // Nothing native is held here to release.
+        public void Dispose() { }
+
         public VertexFormatBits FormatBits { get; }
 
         public EffectInstance(VertexFormatBits formatBits) { FormatBits = formatBits; }
@@ -55,8 +61,11 @@ namespace Autodesk.Revit.DB.DirectContext3D
         public static int GetSizeInFloats() => 7;
     }
 
-    public partial class VertexBuffer
+    public partial class VertexBuffer : IDisposable
     {
+        // Nothing native is held here to release.
+        public void Dispose() { }
+
         private int mappedSize;
         private int written;
 
@@ -149,8 +158,11 @@ namespace Autodesk.Revit.DB.DirectContext3D
         public static int GetSizeInShortInts() => 2;
     }
 
-    public partial class IndexBuffer
+    public partial class IndexBuffer : IDisposable
     {
+        // Nothing native is held here to release.
+        public void Dispose() { }
+
         private int mappedSize;
         private int written;
 

@@ -7,8 +7,8 @@ namespace RalveZo.Morphis.Utilities
     public class MorphisException : Exception
     {
         /// <summary>
-        /// Overrides the base message, so any constructor that never assigns it leaves Message
-        /// null.
+        /// Overrides the base message, so the parameterless constructor leaves Message null; a
+        /// deserialized exception takes the base message back.
         /// </summary>
         public override string Message { get; }
         public string InnerExceptionMessage { get; }
@@ -23,6 +23,6 @@ namespace RalveZo.Morphis.Utilities
             InnerExceptionMessage = innerException.Message;
         }
         protected MorphisException(System.Runtime.Serialization.SerializationInfo info,
-            System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
+            System.Runtime.Serialization.StreamingContext context) : base(info, context) => Message = base.Message;
     }
 }

@@ -220,11 +220,15 @@ namespace RalveZo.Morphis.Direct3D.Core
             // The flag is cleared first. If the rebuild then throws, it will not be retried until
             // someone sets the flag again.
             NeedsRefresh = false;
+            // The previous buffers are released before they are replaced.
+            edgeBufferStorage?.Dispose();
+            faceBufferStorage?.Dispose();
+            faceBufferStorageTransparent?.Dispose();
             edgeBufferStorage = new RenderingPassBufferStorage(displayStyle);
-            // HLR faces use the flat-color buffer, and ProcessFaces then paints them white while
-            // keeping their alpha.
-            faceBufferStorage = new RenderingPassBufferStorage(displayStyle == DisplayStyle.HLR ? DisplayStyle.FlatColors : displayStyle);
-            faceBufferStorageTransparent = new RenderingPassBufferStorage(displayStyle == DisplayStyle.HLR ? DisplayStyle.FlatColors : displayStyle);
+            // HLR faces keep the HLR style, so ProcessFaces paints them white with the colour's
+            // transparency.
+            faceBufferStorage = new RenderingPassBufferStorage(displayStyle);
+            faceBufferStorageTransparent = new RenderingPassBufferStorage(displayStyle);
 
             foreach (var renderableLine in PrepareLines())
             {
@@ -276,7 +280,8 @@ namespace RalveZo.Morphis.Direct3D.Core
         public virtual void CreateBufferStorageForHighlights(View view)
         {
             // FlatColors means no normals, so the highlights keep a constant color and do not
-            // blend with the shaded neighboring faces.
+            // blend with the shaded neighboring faces. Last frame's buffers are released first.
+            faceBufferStorageTransparentFlat?.Dispose();
             faceBufferStorageTransparentFlat =
                 new RenderingPassBufferStorage(DisplayStyle.FlatColors);
 
@@ -376,7 +381,7 @@ namespace RalveZo.Morphis.Direct3D.Core
                     Elements.Geometry.Mesh originalMesh = mInfo.Mesh;
 
                     ColorWithTransparency color = (bufferStorage.DisplayStyle == DisplayStyle.HLR)
-                        ? new ColorWithTransparency(255, 255, 255, Convert.ToUInt32(mInfo.Color.A))
+                        ? new ColorWithTransparency(255, 255, 255, Convert.ToUInt32(255 - mInfo.Color.A))
                         : mInfo.Color.ToColorWithTransparency();
 
                     foreach (var vertex in originalMesh.Vertices)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.DirectContext3D;
@@ -9,7 +10,7 @@ namespace RalveZo.Morphis.Direct3D.Core
     /// What one rendering pass draws: the meshes or edge points gathered with their counts, and the
     /// vertex and index buffers, format and effect built from them.
     /// </summary>
-    public class RenderingPassBufferStorage
+    public class RenderingPassBufferStorage : IDisposable
     {
         public DisplayStyle DisplayStyle { get; set; }
         public List<MeshInfo> Meshes { get; } = new List<MeshInfo>();
@@ -26,6 +27,17 @@ namespace RalveZo.Morphis.Direct3D.Core
         public RenderingPassBufferStorage(DisplayStyle displayStyle)
         {
             DisplayStyle = displayStyle;
+        }
+
+        /// <summary>
+        /// Releases the buffers, format and effect that Revit holds for this pass.
+        /// </summary>
+        public void Dispose()
+        {
+            VertexBuffer?.Dispose();
+            IndexBuffer?.Dispose();
+            VertexFormat?.Dispose();
+            EffectInstance?.Dispose();
         }
     }
 }

@@ -71,10 +71,14 @@ namespace RalveZo.Morphis.Direct3D.Layout
         /// </summary>
         public override Outline GetBoundingBox(View view)
         {
-            // Example: a first line from (0,0,0) to (10,5,0) gives an outline spanning those two
-            // corners.
+            // Example: a first line from (10,5,0) to (0,0,0) gives an outline from (0,0,0) to
+            // (10,5,0), its ends sorted per axis.
             if (LinesToRender.Count > 0)
-                return new Outline(LinesToRender[0].Line.Start.ToXYZ(), LinesToRender[0].Line.End.ToXYZ());
+            {
+                XYZ start = LinesToRender[0].Line.Start.ToXYZ(), end = LinesToRender[0].Line.End.ToXYZ();
+                return new Outline(new XYZ(System.Math.Min(start.X, end.X), System.Math.Min(start.Y, end.Y), System.Math.Min(start.Z, end.Z)),
+                    new XYZ(System.Math.Max(start.X, end.X), System.Math.Max(start.Y, end.Y), System.Math.Max(start.Z, end.Z)));
+            }
             else
                 return null;
         }

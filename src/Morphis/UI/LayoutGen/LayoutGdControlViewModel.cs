@@ -1065,9 +1065,13 @@ namespace RalveZo.Morphis.UI.LayoutGen
                         {
                             var levelId = new ElementId(DrawLayoutCache.Instance.ActiveDrawing.SpaceSurface.RevitLevelId);
                             // With no valid level id, or an id that is not a Level, nothing is
-                            // baked and the empty group is still assimilated.
-                            if (levelId == ElementId.InvalidElementId) return;
-                            if (!(doc.GetElement(levelId) is Level level)) return;
+                            // baked: live updates are turned back on and the empty group is
+                            // rolled back.
+                            if (levelId == ElementId.InvalidElementId || !(doc.GetElement(levelId) is Level level))
+                            {
+                                RevitState.LiveChanges = true;
+                                return;
+                            }
 
                             // Get modules in perimeter paths
                             var modules = DrawLayoutCache.Instance.ActiveDrawing.SpaceSurface
@@ -1405,7 +1409,7 @@ namespace RalveZo.Morphis.UI.LayoutGen
         public void PerimeterPathChange()
         {
             // With linked layouts the perimeter type is applied to every cached design, otherwise
-            // only to the active one.
+            // only to the active one, if there is one yet.
             if (DisplaySettingsViewModel._linkLayouts)
             {
                 foreach (var design in DrawLayoutCache.Instance)
@@ -1415,7 +1419,7 @@ namespace RalveZo.Morphis.UI.LayoutGen
                             path.PathType = SelectedPerimeterPathTypeVM.PathType;
                 }
             }
-            else
+            else if (DrawLayoutCache.Instance.ActiveDrawing != null)
             {
                 foreach (var paths in DrawLayoutCache.Instance.ActiveDrawing.SpaceSurface.PerimeterPaths)
                     foreach (var path in paths)

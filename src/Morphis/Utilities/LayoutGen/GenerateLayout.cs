@@ -223,7 +223,10 @@ namespace RalveZo.Morphis.Utilities.LayoutGen
 
             // Old and new loops are paired by position, and paths inside a loop by
             // RevitReferenceId, which is the segment's index within its loop rather than an
-            // element id.
+            // element id. Old loops past the new loop count, such as a removed column's, go.
+            if (spaceSurface.PerimeterPaths.Count > newPerimeterPathLoops.Count)
+                spaceSurface.PerimeterPaths.RemoveRange(newPerimeterPathLoops.Count, spaceSurface.PerimeterPaths.Count - newPerimeterPathLoops.Count);
+
             var loopId = 0;
             foreach (var perimeterLoop in spaceSurface.PerimeterPaths)
             {
@@ -275,12 +278,12 @@ namespace RalveZo.Morphis.Utilities.LayoutGen
             loopId = 0;
             foreach (var loopPath in newPerimeterPathLoops)
             {
-                // A new loop with no counterpart at this position is appended whole. loopId only
-                // advances in the else branch, but after an append the count check stays true, so
-                // every remaining loop is appended as well.
+                // A new loop with no counterpart at this position is appended whole, and loopId
+                // advances past it, so each further new loop is appended as well.
                 if (spaceSurface.PerimeterPaths.Count < loopId + 1 || !spaceSurface.PerimeterPaths.Any())
                 {
                     spaceSurface.PerimeterPaths.Add(loopPath);
+                    loopId++;
                 }
                 else
                 {
@@ -519,8 +522,8 @@ namespace RalveZo.Morphis.Utilities.LayoutGen
             }
 
             // A zero vector means no cursor point was given, so only a real cursor position adds
-            // the preview segment from the last click.
-            if (additionalCursorPoint != new Vector3() && clickedPaths.Last().ClickedPoints.Any())
+            // the preview segment from the last click, when any click list is left.
+            if (additionalCursorPoint != new Vector3() && clickedPaths.Any() && clickedPaths.Last().ClickedPoints.Any())
             {
                 var start = clickedPaths.Last().ClickedPoints.Last();
                 if (start.DistanceTo(additionalCursorPoint) > smallestLineTolerance)

@@ -312,12 +312,12 @@ namespace RalveZo.Morphis.Utilities.LayoutGen
         private static Line GetMostPerpendicularPolygonSegmentToLine(Elements.Geometry.Polygon polygon, Vector3 lineDirection)
         {
             var lines = polygon.Segments();
-            // Takes a box side exactly perpendicular to the base edge; otherwise the side with the
-            // lowest dot product.
+            // Takes a box side exactly perpendicular to the base edge; otherwise the side nearest
+            // perpendicular, with the lowest absolute dot product.
             var result = lines.FirstOrDefault(l => l.Direction().Dot(lineDirection).ApproximatelyEquals(0));
             if (result == null)
             {
-                result = lines.OrderBy(l => l.Direction().Dot(lineDirection)).First();
+                result = lines.OrderBy(l => Math.Abs(l.Direction().Dot(lineDirection))).First();
             }
             return result;
         }
