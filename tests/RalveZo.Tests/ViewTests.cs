@@ -152,7 +152,7 @@ namespace RalveZo.Tests
 
             var level = ViewCreation.CreateLevel3DView(model.Level, threeD, 1);
             Same(P(-4.0 / 3, -4.0 / 3, -1), level.GetSectionBox().Min);
-            Same(P(20 - 2.0 / 3, 10 - 2.0 / 3, 11), level.GetSectionBox().Max);
+            Same(P(21 + 1.0 / 3, 11 + 1.0 / 3, 11), level.GetSectionBox().Max);
             Assert.Equal(21, ViewCreation.CreateLevel3DView(model.LevelAbove, threeD, 1).GetSectionBox().Max.Z, 9);
         }
 

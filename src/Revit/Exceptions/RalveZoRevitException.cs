@@ -7,8 +7,8 @@ namespace RalveZo.Revit.Exceptions
     public class RalveZoRevitException : Exception
     {
         /// <summary>
-        /// Message is overridden with a stored value; the parameterless and serialization
-        /// constructors leave it null.
+        /// Message is overridden with a stored value; the parameterless constructor leaves it null,
+        /// and the serialization constructor takes the base message back.
         /// </summary>
         public override string Message { get; }
         public string InnerExceptionMessage { get; }
@@ -27,6 +27,9 @@ namespace RalveZo.Revit.Exceptions
             this.InnerExceptionMessage = innerException.Message;
         }
 
-        protected RalveZoRevitException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        protected RalveZoRevitException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            this.Message = base.Message;
+        }
     }
 }

@@ -250,7 +250,8 @@ namespace RalveZo.Revit.Views
                     loopinsideroom = CurveUtil.CreateRectangleCurveLoopByCornerPoints(corner01, corner02);
                 }
 
-                // When the room has no boundary, both corners are still null here.
+                // A room with no boundary leaves both corners null, and no callout is made.
+                if (corner01 == null) return null;
                 var view = ViewSection.CreateCallout(doc, parentview.Id, planViewTypeId, corner01, corner02);
 
                 //Rotate
@@ -566,9 +567,9 @@ namespace RalveZo.Revit.Views
                     maxPoint = upperLevel.get_BoundingBox(view3D).Max;
                 else
                     maxPoint = levelBox.Max + 10 * XYZ.BasisZ;
-                // Max is pulled inward by cropOffset, not outward, so the top sits below the upper
-                // level.
-                maxPoint += -new XYZ(cropOffset, cropOffset, cropOffset);
+                // Max is moved out by cropOffset in X and Y like Min, and down by it, so the top
+                // sits below the upper level.
+                maxPoint += new XYZ(cropOffset, cropOffset, -cropOffset);
                 
                 var roomSectionBox = new BoundingBoxXYZ() { Enabled = true, Max = maxPoint, Min = minPoint};
                 view3D.SetSectionBox(roomSectionBox);
