@@ -211,11 +211,11 @@ namespace RalveZo.RevitTestKit.ValueConverters
         }
 
         /// <summary>
-        /// Null returns a brush, not a string, despite the declared string target type.
+        /// Null gives an empty symbol.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value == null) return Brushes.Transparent;
+            if (value == null) return "";
 
             bool theValue = (bool)value;
 
