@@ -331,7 +331,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>A part of an open transaction that can be rolled back on its own.</summary>
-    public partial class SubTransaction : IDisposable
+    public partial class SubTransaction
     {
         readonly Document document;
         Action restore;
@@ -345,11 +345,9 @@ namespace Autodesk.Revit.DB
         }
         public TransactionStatus RollBack()
         {
-            restore?.Invoke();
-            restore = null;
+            restore();
             return TransactionStatus.RolledBack;
         }
-        public void Dispose() => RollBack();
     }
 
     public partial class FailureHandlingOptions
