@@ -32,7 +32,7 @@ namespace RalveZo.Revit.Extensions
             {
                 // Increments past every name the document's views already use, so V1_1, V1_2 and
                 // on until one is free.
-                v.UpdateName(name, new FilteredElementCollector(v.Document).OfClass(typeof(View)).Select(x => x.Name).ToList());
+                v.UpdateName(name, v.Document.NewCollector().OfClass<View>().Select(x => x.Name).ToList());
             }
 
             return failed;
