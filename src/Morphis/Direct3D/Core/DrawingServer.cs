@@ -314,7 +314,7 @@ namespace RalveZo.Morphis.Direct3D.Core
         {
             // A straight line tessellates to its two endpoints, giving one segment. In general n
             // points give n-1 segments.
-            IList<Vector3> points = ((Autodesk.Revit.DB.Curve)edge.Line.ToRevitLine()).Tessellate().Select(x => x.ToVector3()).ToList();
+            IList<Vector3> points = edge.Line.ToRevitLine().Tessellate().Select(x => x.ToVector3()).ToList();
             this.edgeBufferStorage.VertexBufferCount += points.Count;
             this.edgeBufferStorage.PrimitiveCount += (points.Count - 1);
             this.edgeBufferStorage.EdgeXYZs.Add(points);
@@ -328,7 +328,7 @@ namespace RalveZo.Morphis.Direct3D.Core
             // Builds one vertex buffer and one index buffer for all the meshes. The per-mesh
             // triangle indices are shifted by the mesh's offset in the shared vertex buffer.
             List<MeshInfo> meshes = bufferStorage.Meshes;
-            List<int> angles = new List<int>();
+            List<int> vertexOffsets = new List<int>();
             // An empty storage keeps null buffers, and callers only flush when PrimitiveCount is
             // greater than 0.
             if (meshes.Count == 0)
@@ -343,9 +343,9 @@ namespace RalveZo.Morphis.Direct3D.Core
             // The size is counted in floats across all vertices. For example, 100 vertices with
             // normals take 100 times GetSizeInFloats of that vertex type.
             int size = (hasNormals ? VertexPositionNormalColored.GetSizeInFloats() : VertexPositionColored.GetSizeInFloats()) * bufferStorage.VertexBufferCount;
-            // angles holds the running vertex offsets: angles[k] is the index of mesh k's first
-            // vertex. For example, meshes with 8 and 12 vertices give 0, 8 and 20.
-            angles.Add(0);
+            // vertexOffsets[k] is the index of mesh k's first vertex in the shared buffer. For
+            // example, meshes with 8 and 12 vertices give 0, 8 and 20.
+            vertexOffsets.Add(0);
             bufferStorage.VertexBuffer = new VertexBuffer(size);
 
             bufferStorage.VertexBuffer.Map(size);
@@ -369,7 +369,7 @@ namespace RalveZo.Morphis.Direct3D.Core
 
                     }
 
-                    angles.Add(angles.Last() + originalMesh.Vertices.Count);
+                    vertexOffsets.Add(vertexOffsets.Last() + originalMesh.Vertices.Count);
                 }
             } //set just the vertices
             else
@@ -393,7 +393,7 @@ namespace RalveZo.Morphis.Direct3D.Core
 
                     }
 
-                    angles.Add(angles.Last() + originalMesh.Vertices.Count);
+                    vertexOffsets.Add(vertexOffsets.Last() + originalMesh.Vertices.Count);
                 }
             }
 
@@ -405,10 +405,9 @@ namespace RalveZo.Morphis.Direct3D.Core
             // Each triangle takes GetSizeInShortInts short indices, so the index buffer size is
             // the triangle count times that value.
             bufferStorage.IndexBufferCount = bufferStorage.PrimitiveCount * IndexTriangle.GetSizeInShortInts();
-            int tris = bufferStorage.IndexBufferCount;
-            bufferStorage.IndexBuffer = new IndexBuffer(tris);
+            bufferStorage.IndexBuffer = new IndexBuffer(bufferStorage.IndexBufferCount);
 
-            bufferStorage.IndexBuffer.Map(tris);
+            bufferStorage.IndexBuffer.Map(bufferStorage.IndexBufferCount);
             IndexStreamTriangle streamTriangle = bufferStorage.IndexBuffer.GetIndexStreamTriangle();
 
             foreach (var mInfo in meshes)
@@ -416,14 +415,14 @@ namespace RalveZo.Morphis.Direct3D.Core
                 Elements.Geometry.Mesh originalMesh = mInfo.Mesh;
                 // Mesh-local vertex indices become global ones by adding this mesh's vertex
                 // offset.
-                int angle = angles[i];
+                int vertexOffset = vertexOffsets[i];
                 for (int j = 0; j < originalMesh.Triangles.Count; j++)
                 {
                     var originalTriangle = originalMesh.Triangles[j];
                     streamTriangle.AddTriangle(new IndexTriangle(
-                      angle + originalTriangle.Vertices[0].Index,
-                      angle + originalTriangle.Vertices[1].Index,
-                      angle + originalTriangle.Vertices[2].Index));
+                      vertexOffset + originalTriangle.Vertices[0].Index,
+                      vertexOffset + originalTriangle.Vertices[1].Index,
+                      vertexOffset + originalTriangle.Vertices[2].Index));
                 }
 
                 i++;
@@ -450,8 +449,8 @@ namespace RalveZo.Morphis.Direct3D.Core
             // One float-sized position-and-color vertex is stored per tessellated point, for every
             // edge.
             int sizeInFoats = VertexPositionColored.GetSizeInFloats() * bufferStorage.VertexBufferCount;
-            List<int> angles = new List<int>();
-            angles.Add(0);
+            List<int> vertexOffsets = new List<int>();
+            vertexOffsets.Add(0);
             bufferStorage.VertexBuffer = new VertexBuffer(sizeInFoats);
             bufferStorage.VertexBuffer.Map(sizeInFoats);
 
@@ -465,25 +464,24 @@ namespace RalveZo.Morphis.Direct3D.Core
                           new ColorWithTransparency(0, 0, 0, 0)));
                 }
                 // Running vertex offset per polyline, the same scheme as in ProcessFaces.
-                angles.Add(angles.Last() + points.Count);
+                vertexOffsets.Add(vertexOffsets.Last() + points.Count);
             }
 
             bufferStorage.VertexBuffer.Unmap();
             int i = 0;
             bufferStorage.IndexBufferCount = bufferStorage.PrimitiveCount * IndexLine.GetSizeInShortInts();
-            int lines = bufferStorage.IndexBufferCount;
-            bufferStorage.IndexBuffer = new IndexBuffer(lines);
+            bufferStorage.IndexBuffer = new IndexBuffer(bufferStorage.IndexBufferCount);
 
-            bufferStorage.IndexBuffer.Map(lines);
+            bufferStorage.IndexBuffer.Map(bufferStorage.IndexBufferCount);
             IndexStreamLine indexStream = bufferStorage.IndexBuffer.GetIndexStreamLine();
             foreach (IList<Vector3> points in edgesInfo)
             {
-                int angle = angles[i];
+                int vertexOffset = vertexOffsets[i];
                 // Consecutive points are joined, so each polyline contributes points.Count-1
                 // segments, which matches the PrimitiveCount set in CheckIntoBuffer.
                 for (int j = 1; j < points.Count; j++)
                 {
-                    indexStream.AddLine(new IndexLine(angle + j - 1, angle + j));
+                    indexStream.AddLine(new IndexLine(vertexOffset + j - 1, vertexOffset + j));
                 }
 
                 i++;
