@@ -199,7 +199,7 @@ namespace RalveZo.Morphis.Direct3D.Layout
                     {
                         // Set once a highlighted boundary edge is found, so that only the first
                         // highlighted edge across all sub-surfaces is taken.
-                        var selectedOrientationIndex = false;
+                        var orientationSelected = false;
                         foreach (var ss in SpaceSurface.SpaceSubSurfaces)
                         {
                             for (int i = 0; i < ss.BoundaryLoop.Count; i++)
@@ -209,16 +209,16 @@ namespace RalveZo.Morphis.Direct3D.Layout
                                     // The orientation is stored as the edge's position in the
                                     // boundary loop, not as a direction vector.
                                     ss.ArrayOrientationIndex = i;
-                                    selectedOrientationIndex = true;
+                                    orientationSelected = true;
                                     break;
                                 }
                             }
-                            if (selectedOrientationIndex) { break; }
+                            if (orientationSelected) { break; }
                         }
 
                         // A click that hits no highlighted edge keeps orientation selection
                         // active.
-                        if (selectedOrientationIndex)
+                        if (orientationSelected)
                         {
                             LayoutGdControlViewModel.SelectArrayOrientation_OnClick();
                         }

@@ -494,11 +494,11 @@ namespace RalveZo.Morphis.Utilities.LayoutGen
                     for (var i = 1; i < clickedPath.ClickedPoints.Count; i++)
                     {
                         var start = clickedPath.ClickedPoints[i - 1];
-                        var line = clickedPath.ClickedPoints[i];
+                        var end = clickedPath.ClickedPoints[i];
 
                         // Segments no longer than the tolerance are skipped; the default is 1/12,
                         // which is one inch if the units are feet.
-                        if (start.DistanceTo(line) <= smallestLineTolerance)
+                        if (start.DistanceTo(end) <= smallestLineTolerance)
                             continue;
 
                         var p = new Path(clickedPath.ClickedPoints[i - 1],

@@ -56,12 +56,12 @@ namespace RalveZo.Morphis.Utilities.LayoutGen
                 // later joining always finds a layer.
                 if (!path.PathType.Layers.Any())
                 {
-                    var path1 = new RalveZo.Morphis.Models.Arch.PathLayer(path, new PathLayerType("NONE", path.PathType, 0))
+                    var pathLayer = new RalveZo.Morphis.Models.Arch.PathLayer(path, new PathLayerType("NONE", path.PathType, 0))
                     {
                         RawLayerLine0 = path.Line,
                         RawLayerLine1 = path.Line
                     };
-                    path.PathLayers.Add(path1);
+                    path.PathLayers.Add(pathLayer);
                 }
                 var baseCurve = path.Line;
                 // Only user-drawn paths are shifted for justification: right moves by the full
@@ -87,12 +87,12 @@ namespace RalveZo.Morphis.Utilities.LayoutGen
                     var finish = path.PathType.Layers.Take(index + 1).Sum(l => l.Width);
                     var layerLine0 = baseCurve.Offset(start, true);
                     var layerLine1 = baseCurve.Offset(finish, true);
-                    var path1 = new RalveZo.Morphis.Models.Arch.PathLayer(path, layer)
+                    var pathLayer = new RalveZo.Morphis.Models.Arch.PathLayer(path, layer)
                     {
                         RawLayerLine0 = layerLine0,
                         RawLayerLine1 = layerLine1
                     };
-                    path.PathLayers.Add(path1);
+                    path.PathLayers.Add(pathLayer);
                     index++;
                 }
             }
@@ -196,12 +196,12 @@ namespace RalveZo.Morphis.Utilities.LayoutGen
             var distance = GetOffsetDirectionAndTotalAllowableDistanceForRowPaths(boundaryOuterLoop.Select(x => x.Line).ToList(), baseAlignmentCurve, baseAlignmentCurveDirection);
             var totalAllowablesDistance = distance.Item1;
             var offsetDirection = distance.Item2;
-            var totalNumberOfPathLayers = innerArrayPathType.Layers.Sum(l => l.Width);
+            var pathTypeWidth = innerArrayPathType.Layers.Sum(l => l.Width);
             // Rows are spaced one full path-type width apart; the first row is the base edge
             // itself, so one slot is subtracted. Example: 10.0 allowable over a 2.5 width gives
             // floor(4) - 1 = 3 extra rows, 4 rows in all.
-            var noArrays = (int)Math.Floor(totalAllowablesDistance / totalNumberOfPathLayers) - 1;
-            var tentativeRowLines = baseAlignmentCurve.Array(offsetDirection, totalNumberOfPathLayers, noArrays);
+            var noArrays = (int)Math.Floor(totalAllowablesDistance / pathTypeWidth) - 1;
+            var tentativeRowLines = baseAlignmentCurve.Array(offsetDirection, pathTypeWidth, noArrays);
             var rowPaths = new List<Path>
             {
                 new Path(baseAlignmentCurve.Start, baseAlignmentCurve.End, innerArrayPathType, PathUsage.AreaArray)
@@ -453,22 +453,22 @@ namespace RalveZo.Morphis.Utilities.LayoutGen
             var end = Vector3.Origin;
             var baseCurve = rowPath.PathLayers.First().CleanLayerLine0;
             var lineAndWidthPairs = new List<(Line, double)>();
-            var pathLayerTypes = rowPath.PathLayers;
-            for (var index = 1; index < pathLayerTypes.Count; index++)
+            var pathLayers = rowPath.PathLayers;
+            for (var index = 1; index < pathLayers.Count; index++)
             {
                 // A boundary line counts when the layer on either side of it carries modules.
-                if (pathLayerTypes[index - 1].PathLayerType.ModuleTypes.Any() ||
-                    pathLayerTypes[index].PathLayerType.ModuleTypes.Any())
+                if (pathLayers[index - 1].PathLayerType.ModuleTypes.Any() ||
+                    pathLayers[index].PathLayerType.ModuleTypes.Any())
                 {
-                    var distanceFromBase = pathLayerTypes.Take(index).Sum(l => l.PathLayerType.Width);
-                    lineAndWidthPairs.Add((pathLayerTypes[index].CleanLayerLine0, distanceFromBase));
+                    var distanceFromBase = pathLayers.Take(index).Sum(l => l.PathLayerType.Width);
+                    lineAndWidthPairs.Add((pathLayers[index].CleanLayerLine0, distanceFromBase));
                 }
             }
 
-            if (pathLayerTypes.Last().PathLayerType.ModuleTypes.Any())
+            if (pathLayers.Last().PathLayerType.ModuleTypes.Any())
             {
-                var distanceFromBase = pathLayerTypes.Take(pathLayerTypes.Count).Sum(l => l.PathLayerType.Width);
-                lineAndWidthPairs.Add((pathLayerTypes.Last().CleanLayerLine1, distanceFromBase));
+                var distanceFromBase = pathLayers.Take(pathLayers.Count).Sum(l => l.PathLayerType.Width);
+                lineAndWidthPairs.Add((pathLayers.Last().CleanLayerLine1, distanceFromBase));
             }
 
             foreach (var (line, width) in lineAndWidthPairs)
