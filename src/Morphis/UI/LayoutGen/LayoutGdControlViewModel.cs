@@ -80,10 +80,10 @@ namespace RalveZo.Morphis.UI.LayoutGen
 
         public string WindowName => @"RalveZo Morphis v" + RevitState.AppVersion;
 
-        public string SelectedElementName { get => _selectedRoom;
+        public string SelectedElementName { get => _selectedElementName;
             set {
-                if (string.Equals(_selectedRoom, value, StringComparison.Ordinal)) return;
-                _selectedRoom = value;
+                if (string.Equals(_selectedElementName, value, StringComparison.Ordinal)) return;
+                _selectedElementName = value;
                 OnPropertyChanged(nameof(SelectedElementName));
             }
         }
@@ -162,11 +162,11 @@ namespace RalveZo.Morphis.UI.LayoutGen
 
         public SpaceSurface SelectedSpaceSurface
         {
-            get => _roomCurveLoop;
+            get => _selectedSpaceSurface;
             set
             {
-                if (Equals(_roomCurveLoop, value)) return;
-                _roomCurveLoop = value;
+                if (Equals(_selectedSpaceSurface, value)) return;
+                _selectedSpaceSurface = value;
                 // Command getters return a fresh RelayCommand each time, so raising these names
                 // makes bound buttons pick up new command objects.
                 OnPropertyChanged(nameof(SelectRoomCommand));
@@ -500,11 +500,11 @@ namespace RalveZo.Morphis.UI.LayoutGen
 
         #region Fields
 
-        private string _selectedRoom = "None";
+        private string _selectedElementName = "None";
         private Path _selectedPath;
         private PathTypeViewModel selectedInstancePathType;
         private PathJustification selectedPathJustification;
-        private SpaceSurface _roomCurveLoop;
+        private SpaceSurface _selectedSpaceSurface;
         private ObservableCollection<ModuleTypeViewModel> _moduleTypes;
         private PathTypeViewModel _selectedPerimeterPathTypeVM;
         private PathTypeViewModel _selectedUserDrawnPathTypeVM;
@@ -749,7 +749,7 @@ namespace RalveZo.Morphis.UI.LayoutGen
                 // Each new path type starts with one layer of width 10, the same default used by
                 // AddPathLayerType_OnClick.
                 var pathType = new PathType("New Path");
-                var pathLayerType = new PathLayerType("New Layer", pathType, 10);
+                var pathLayerType = new PathLayerType("New Layer", pathType, PathLayerType.DefaultWidth);
                 pathType.Layers.Add(pathLayerType);
 
                 var pathTypeVM = new PathTypeViewModel(pathType);
@@ -863,7 +863,7 @@ namespace RalveZo.Morphis.UI.LayoutGen
                 var vm = o as PathTypeViewModel;
                 if (vm == null) return;
                 // New layers get width 10, like those from AddPathType_OnClick.
-                var pathLayerType = new PathLayerType("New Layer", vm.PathType, 10);
+                var pathLayerType = new PathLayerType("New Layer", vm.PathType, PathLayerType.DefaultWidth);
                 vm.PathType.Layers.Add(pathLayerType);
                 vm.LayerViewModels.Add(new PathLayerTypeViewModel(pathLayerType, vm));
                 RevitState.LayoutGenSettings.UpdateSettingsFromViewModels(PathTypeViewModels);
