@@ -48,8 +48,8 @@ namespace RalveZo.Revit.Elements
 
 			// Turning the orientation by minus 90 degrees gives a direction along the wall;
 			// stepping one unit that way from the midpoint marks which end counts as Left.
-			var normalOfFace = XYZUtil.RotateUnitVector2D(wallOrientation, -(Math.PI / 2));
-			var pointToCheck = wallCenter + normalOfFace;
+			var directionAlongWall = XYZUtil.RotateUnitVector2D(wallOrientation, -(Math.PI / 2));
+			var pointToCheck = wallCenter + directionAlongWall;
 
 			var wallLine    = (wall.Location as LocationCurve).Curve;
 			var point0      = wallLine.GetEndPoint(0);
@@ -311,7 +311,7 @@ namespace RalveZo.Revit.Elements
 		{
 			// Uses the first side face of the given shell layer.
 			var faceReference = Autodesk.Revit.DB.HostObjectUtils.GetSideFaces(wall, side).FirstOrDefault();
-			return ((wall as Element).GetGeometryObjectFromReference(faceReference) as Face).FaceNormal();
+			return (wall.GetGeometryObjectFromReference(faceReference) as Face).FaceNormal();
 		}
 
 		public static double Length(this Wall wall)

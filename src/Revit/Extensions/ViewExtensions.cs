@@ -22,7 +22,7 @@ namespace RalveZo.Revit.Extensions
         public static bool UpdateName(this View v, string name)
         {
             // This value is never changed, so the method always returns true or throws.
-            bool failed = true;
+            bool succeeded = true;
 
             try
             {
@@ -35,7 +35,7 @@ namespace RalveZo.Revit.Extensions
                 v.UpdateName(name, v.Document.NewCollector().OfClass<View>().Select(x => x.Name).ToList());
             }
 
-            return failed;
+            return succeeded;
         }
 
         /// <summary>

@@ -127,11 +127,9 @@ namespace RalveZo.Revit.Views
 
                 t.Start("Create Elevation Views");
 
-                var elevationSection = elevationViewTypeId;
-
-                if (elevationSection != null)
+                if (elevationViewTypeId != null)
                 {
-                    var newMarker = ElevationMarker.CreateElevationMarker(doc, elevationSection, roomCenter, scale);
+                    var newMarker = ElevationMarker.CreateElevationMarker(doc, elevationViewTypeId, roomCenter, scale);
 
                     var name = r.Name;
                     var number = r.Number;
@@ -628,10 +626,10 @@ namespace RalveZo.Revit.Views
             // In section coordinates the box runs from the cut plane at Z zero to depth along the
             // view direction, centred on the point in width and height; for width 10 and height 4
             // it spans -5 to 5 and -2 to 2.
-            XYZ minPt = new XYZ(width / 2.0f, height / 2.0f, depth);
-            XYZ maxPt = new XYZ(-width / 2.0f, -height / 2.0f, 0);
-            bb.Max = minPt;
-            bb.Min = maxPt;
+            XYZ maxPt = new XYZ(width / 2.0f, height / 2.0f, depth);
+            XYZ minPt = new XYZ(-width / 2.0f, -height / 2.0f, 0);
+            bb.Max = maxPt;
+            bb.Min = minPt;
 
             var t = GenerateSectionTransform(centerPt, viewDirection);
             if (t == null) return null;

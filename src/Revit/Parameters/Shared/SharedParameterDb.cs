@@ -8,7 +8,6 @@ using Autodesk.Revit.UI;
 using RalveZo.Common.Utils;
 using RalveZo.Revit.UI;
 using ThirdParty.Revit;
-using Elementy = Autodesk.Revit.DB.Element;
 using Application = Autodesk.Revit.ApplicationServices.Application;
 using Category = Autodesk.Revit.DB.Category;
 using Element = Autodesk.Revit.DB.Element;
@@ -61,7 +60,7 @@ namespace RalveZo.Revit.Parameters.Shared
         /// <param name="e"></param>
         /// <param name="guid"></param>
         /// <returns></returns>
-        public bool CheckElementForSharedParameter(string sharedParamPath, Elementy e, string guid)
+        public bool CheckElementForSharedParameter(string sharedParamPath, Element e, string guid)
         {
             //save user sharedparamfile
             if (UpdateSharedParamFile(sharedParamPath, out var userSharedParamPath))
