@@ -27,22 +27,22 @@ namespace RalveZo.RevitTestKit.ValueConverters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null) return null;
-            IEnumerable<object> boolset = (IEnumerable<object>)value;
+            IEnumerable<object> assertions = (IEnumerable<object>)value;
 
             int trueC = 0;
-            foreach (object boolValue in boolset)
+            foreach (object item in assertions)
             {
                 // Each item is cast with as, so an element that is not an IAssertion throws on the
                 // Pass read.
-                var aTrue = boolValue as IAssertion;
-                if (aTrue.Pass)
+                var assertion = item as IAssertion;
+                if (assertion.Pass)
                 {
                     trueC++;
                 }
             }
 
             // Count re-enumerates the group after the loop, so the group is walked twice.
-            return trueC == boolset.Count() ? "✔️" : "❌";
+            return trueC == assertions.Count() ? "✔️" : "❌";
 
         }
 
@@ -68,20 +68,20 @@ namespace RalveZo.RevitTestKit.ValueConverters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null) return null;
-            IEnumerable<object> boolset = (IEnumerable<object>)value;
+            IEnumerable<object> assertions = (IEnumerable<object>)value;
 
             int trueC = 0;
-            foreach (object boolValue in boolset)
+            foreach (object item in assertions)
             {
-                var aTrue = boolValue as IAssertion;
-                if (aTrue.Pass)
+                var assertion = item as IAssertion;
+                if (assertion.Pass)
                 {
                     trueC++;
                 }
             }
 
             // Example: 3 passed of 4 gives true; 4 of 4 gives false; an empty group gives false.
-            return trueC == boolset.Count() ? false : true;
+            return trueC == assertions.Count() ? false : true;
 
         }
 
@@ -107,19 +107,19 @@ namespace RalveZo.RevitTestKit.ValueConverters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null) return null;
-            IEnumerable<object> boolset = (IEnumerable<object>)value;
+            IEnumerable<object> assertions = (IEnumerable<object>)value;
 
             int trueC = 0;
-            foreach (object boolValue in boolset)
+            foreach (object item in assertions)
             {
-                var aTrue = boolValue as IAssertion;
-                if (aTrue.Pass)
+                var assertion = item as IAssertion;
+                if (assertion.Pass)
                 {
                     trueC++;
                 }
             }
 
-            SolidColorBrush brush = new SolidColorBrush(trueC == boolset.Count() ? Colors.Green : Colors.Red);
+            SolidColorBrush brush = new SolidColorBrush(trueC == assertions.Count() ? Colors.Green : Colors.Red);
 
             return brush;
         }
@@ -146,13 +146,13 @@ namespace RalveZo.RevitTestKit.ValueConverters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null) return null;
-            IEnumerable<object> boolset = (IEnumerable<object>)value;
+            IEnumerable<object> assertions = (IEnumerable<object>)value;
 
             int trueC = 0;
-            foreach(object boolValue in boolset)
+            foreach(object item in assertions)
             {
-                var aTrue = boolValue as IAssertion;
-                if(aTrue.Pass)
+                var assertion = item as IAssertion;
+                if(assertion.Pass)
                 {
                     trueC++;
                 }
