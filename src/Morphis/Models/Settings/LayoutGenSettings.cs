@@ -118,10 +118,10 @@ namespace RalveZo.Morphis.Models.Settings
             var userPath = new PathType("User Path");
 
             // A user drawn path has only a circulation layer and no module layer.
-            var PathLayerType
+            var circLayer
                 = new PathLayerType("Circulation Layer", userPath, 5) { };
 
-            userPath.Layers.Add(PathLayerType);
+            userPath.Layers.Add(circLayer);
 
             DefaultUserDrawnPathType = userPath;
         }
